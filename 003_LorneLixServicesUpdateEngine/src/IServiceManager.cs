@@ -1,0 +1,7 @@
+namespace lornelix.Services.UpdateEngine
+{
+    public interface IServiceManager : System.Windows.Forms.IWin32Window
+    {
+        void RestartserviceThread();
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
+using System.ComponentModel;
+using System.Xml.Serialization;
+
+namespace LorneLix.Licence.InstalledSoftwareLicensing_v2;
+
+[GeneratedCode("System.Xml", "4.8.3752.0")]
+[Serializable]
+[DebuggerStepThrough]
+[DesignerCategory("code")]
+[XmlType(Namespace = "http://www.lornelix.com/Services/InstalledSoftwareLicensing_v2")]
+public class LicenceInfo
+{
+    public long ID { get; set; }
+
+    public DateTime ExpiryTime { get; set; }
+
+    public string Name { get; set; }
+
+    public ProductInfo Product { get; set; }
+}

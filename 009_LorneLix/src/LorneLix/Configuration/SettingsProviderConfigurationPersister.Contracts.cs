@@ -1,0 +1,9 @@
+using System.CodeDom.Compiler;
+
+namespace lornelix.Configuration
+{
+	[GeneratedCode("Marked as GeneratedCode to prevent code analysis from complaining.", "0")]
+	internal abstract class ConfigurationPersisterBaseContract : ConfigurationPersisterBase
+	{
+	}
+}

@@ -1,0 +1,383 @@
+namespace LorneLix.Core.Types;
+
+using System;
+using System.Buffers.Binary;
+using System.Runtime.CompilerServices;
+using System.Diagnostics;
+
+/// <summary>
+/// A decimal value with precission of 9 and scale of 2. This type can be used instead of the decimal type in inter-process communications.
+/// </summary>
+/// <remarks>
+/// <para>
+/// Decimal precision:
+/// </para>
+/// <para>
+/// The maximum precision of a Decimal_9_2 value is 9 digits. A Decimal_9_2 value can represent numbers in the range from negative 9999999.99 to positive 9999999.99.
+/// However, the maximum number of decimal places is 2.
+/// </para>
+/// </remarks>
+[DebuggerDisplay("{ToString(),nq}")]
+public readonly struct Decimal_9_2
+    : IEquatable<Decimal_9_2>
+    , IEquatable<decimal>
+    , IComparable
+    , IComparable<Decimal_9_2>
+    , IComparable<decimal>
+    , IFormattable
+{
+    private const int MaxPrecision = 9;
+
+    /// <summary>
+    /// Every stored value is the number times 100, held in an int. All instances share this scale,
+    /// so raw ints compare directly.
+    /// </summary>
+    private const int MaxScale = 2;
+
+    //
+    // 4-byte representation of the value, expected to be an integer.
+    // For example a decimal value 123.45 will be multiplied by 100 to become an int32 number 12345
+    // 
+    private readonly int _value;
+
+    /// <summary>
+    /// Stores the raw scaled int with no range or scale check. FromBits, Deserialize and the
+    /// arithmetic operators all go through here.
+    /// </summary>
+    private Decimal_9_2(int value)
+    {
+        _value = value;
+    }
+
+    /// <summary>
+    /// Accepts a decimal only when its stored scale is at most 2 and its value lies within
+    /// ±9999999.99. Otherwise it throws ArgumentOutOfRangeException.
+    /// </summary>
+    public Decimal_9_2(decimal value)
+    {
+        /*
+        For value 123.45 the value Bits are:
+        lo 12345
+        mid 0
+        hi 0
+        flags 131072
+
+        lo, mid and hi are 32 bit integers that the decimal constructor requires to assemble a 96-bit value (12 bytes)
+        .Net Decimal uses a 12 byte (128 bit value 96 + 32 bits allocated for sign, scale and empty data)
+        The flags contain the sattered bits for sign, scale and empty data
+        The format of flags is as follows
+        0-15 Unused
+        16-23 Scale
+        24-30 Unused
+        31 Sign bit
+        This is an example of the value 12345 which has a sign of 0 (positive) and a scale of 2
+
+        00000000 00000010 0000000 0
+        ^pad^    ^scale^  unused?
+        ^pad^
+
+        Our structure will only store a single 32 bit int value and assume that the value is not huge
+        */
+
+        var bits = Decimal.GetBits(value);
+
+        if (bits[2] != 0)
+        {
+            throw new ArgumentOutOfRangeException(nameof(value), $"value must have precission of {MaxPrecision} or less");
+        }
+
+        // With both upper words zero, the mantissa fits the 32-bit low word. That alone does not
+        // bound it to int; the range checks below do.
+        if (bits[1] != 0)
+        {
+            throw new ArgumentOutOfRangeException(nameof(value), $"value must have precission of {MaxPrecision} or less");
+        }
+
+        // Extract the scale from the flags next to sign, 
+        var scale = (byte)((bits[3] >> 16) & 0x7F);
+        // This is the stored scale, so 1.000m is rejected while 1.00m passes. A scale of at most 2
+        // makes value * 100 a whole number.
+        if (scale > MaxScale)
+        {
+            throw new ArgumentOutOfRangeException($"{nameof(Decimal_9_2)} does not support scale greater than {MaxScale}");
+        }
+
+        // 9999999.99 * 100 = 999999999, below int.MaxValue (2147483647), so the cast below cannot
+        // overflow.
+        if (value > _maxValue)
+        {
+            throw new ArgumentOutOfRangeException(nameof(value), $"Value must be less than or equal to {_maxValue}");
+        }
+
+        if (value < _minValue)
+        {
+            throw new ArgumentOutOfRangeException(nameof(value), $"Value must be greater than or equal to {_minValue}");
+        }
+
+        // Example: 123.45m * 100 = 12345.
+        _value = (int)(value * _scale);
+    }
+
+    /// <summary>
+    /// Convert implicitly to decimal
+    /// </summary>
+    public static implicit operator decimal(Decimal_9_2 a)
+    {
+        // The magnitude fits the low word, and the result always has scale 2: 12345 gives 123.45
+        // and 5 gives 0.05.
+        return a._value >= 0
+            ? new decimal(a._value, 0, 0, false, MaxScale)
+            : new decimal(a._value * -1, 0, 0, true, MaxScale);
+    }
+
+    /// <summary>
+    /// Convert explicitly to double
+    /// </summary>
+    public static explicit operator double(Decimal_9_2 a)
+    {
+        // Divides in decimal, which is exact for a division by 100, then converts to double once.
+        return (double)((decimal)a._value / _scale);
+    }
+
+
+    /// <summary>
+    /// Convert from integer number implicitly.
+    /// </summary>
+    public static implicit operator Decimal_9_2(int value)
+    {
+        // The int is promoted to decimal here, so whole numbers up to 9999999 convert. Failures
+        // throw ArgumentOutOfRangeException, not InvalidCastException.
+        if (value > _maxValue)
+        {
+            throw new ArgumentOutOfRangeException(nameof(value), $"Value must be less than or equal to {_maxValue}");
+        }
+
+        if (value < _minValue)
+        {
+            throw new ArgumentOutOfRangeException(nameof(value), $"Value must be greater than or equal to {_minValue}");
+        }
+
+        // The multiplication is done in decimal: 9999999 * 100 = 999999900, which fits in int.
+        return new Decimal_9_2((int)(value * _scale));
+    }
+
+
+    #region IEquatable implementation
+
+    /// <summary>
+    /// Determines whether this instance and another specified object have the same value.
+    /// </summary>
+    /// <param name="value">The decimal value to compare to this instance.</param>
+    /// <returns>true if the value parameter equals the value of this instance; otherwise, false.</returns>
+    public override bool Equals(object? value)
+    {
+        // A boxed decimal of the same value returns false here, unlike Equals(decimal).
+        if (value is Decimal_9_2)
+        {
+            var number = (Decimal_9_2)value;
+            return Equals(number);
+        }
+
+        return false;
+    }
+
+    /// <summary>
+    /// Returns a value indicating whether the current instance is equal to the specified scaled integer.
+    /// </summary>
+    /// <param name="other">An object to compare with this object.</param>
+    /// <returns>true if the current instance is equal to the other parameter; otherwise, false.</returns>
+    public bool Equals(Decimal_9_2 other)
+    {
+        return _value == other._value;
+    }
+
+    public bool Equals(decimal other)
+    {
+        // decimal equality ignores scale, so 12m equals the 12.00 this converts to.
+        return ((decimal)this).Equals(other);
+    }
+
+    /// <summary>
+    /// Returns the hash code for this instance.
+    /// </summary>
+    /// <returns>A 32-bit signed integer that is the hash code for this instance.</returns>
+    public override int GetHashCode()
+    {
+        return HashCodeHelper.ComputeHashCode(_value);
+    }
+
+    #endregion
+
+    #region IComparable implementation
+
+    /// <summary>
+    /// Compares this instance to a specified integer scaled encoded in object and returns an integer that indicates whether the value of this instance is less than, equal to, or greater than the value of the specified object.
+    /// </summary>
+    /// <param name="value">A boxed Decimal_9_2 value to compare, or null.</param>
+    /// <returns>A signed number indicating the relative values of this instance and the value parameter.
+    /// Less than zero: This instance is less than value.
+    /// Zero: This instance is equal to value.
+    /// Greater than zero: This instance is greater than value, or value is null.
+    /// </returns>
+    /// <exception cref="ArgumentException">value is not a Decimal_9_2.</exception>
+    public int CompareTo(object? value)
+    {
+        // null is less than everything.
+        if (value is null)
+        {
+            // Any instance sorts after null, per the IComparable convention.
+            return 1;
+        }
+        if (value is not Decimal_9_2)
+        {
+            throw new ArgumentException($"Argument must be {nameof(Decimal_9_2)}");
+        }
+
+        var number = (Decimal_9_2)value;
+
+        return CompareTo(number);
+    }
+
+    public int CompareTo(Decimal_9_2 other)
+    {
+        return _value.CompareTo(other._value);
+    }
+
+    public int CompareTo(decimal other)
+    {
+        return ((decimal)this).CompareTo(other);
+    }
+
+    #endregion
+
+    #region Comparison operators
+
+    /// <summary>
+    /// The operators compare raw ints, which is exact only because the scale is fixed at 2.
+    /// </summary>
+    public static bool operator ==(Decimal_9_2 first, Decimal_9_2 second)
+    {
+        return first._value == second._value;
+    }
+
+    public static bool operator !=(Decimal_9_2 first, Decimal_9_2 second)
+    {
+        return !(first._value == second._value);
+    }
+
+    public static bool operator <(Decimal_9_2 first, Decimal_9_2 second)
+    {
+        return first._value < second._value;
+    }
+
+    public static bool operator <=(Decimal_9_2 first, Decimal_9_2 second)
+    {
+        return first._value <= second._value;
+    }
+
+    public static bool operator >(Decimal_9_2 first, Decimal_9_2 second)
+    {
+        return first._value > second._value;
+    }
+
+    public static bool operator >=(Decimal_9_2 first, Decimal_9_2 second)
+    {
+        return first._value >= second._value;
+    }
+
+
+    /// <remarks>
+    /// DEVNOTE: We do not anticipate this function will ever be called.
+    /// </remarks>
+    public static Decimal_9_2 operator +(Decimal_9_2 first, Decimal_9_2 second)
+    {
+        // checked throws OverflowException only on int overflow. A sum past MaxValue but inside
+        // int is stored without a range check.
+        return new Decimal_9_2(checked(first._value + second._value));
+    }
+
+    /// <remarks>
+    /// DEVNOTE: We do not anticipate this function will ever be called.
+    /// </remarks>
+    public static Decimal_9_2 operator -(Decimal_9_2 first, Decimal_9_2 second)
+    {
+        return new Decimal_9_2(checked(first._value - second._value));
+    }
+
+    /// <remarks>
+    /// DEVNOTE: We do not anticipate this function will ever be called.
+    /// </remarks>
+    public static Decimal_9_2 operator -(Decimal_9_2 value)
+    {
+        return new Decimal_9_2(-value._value);
+    }
+
+    #endregion
+
+    #region IFormattable interface
+
+    public override string ToString()
+    {
+        // The decimal carries scale 2, so 12 prints as "12.00".
+        return ((decimal)this).ToString();
+    }
+
+    public string ToString(string? format, IFormatProvider? formatProvider)
+    {
+        return ((decimal)this).ToString(format, formatProvider);
+    }
+
+    #endregion
+    /// <summary>
+    /// Gets the binary representation of this decimal-embedded int32
+    /// </summary>
+    public static int GetBits(Decimal_9_2 value)
+    {
+        return value._value;
+    }
+
+    /// <summary>
+    /// Creates an instance of Decimal_9_2 from raw int32 value.
+    /// </summary>
+    /// <param name="value">Raw int32 value to load.</param>
+    public static Decimal_9_2 FromBits(int value)
+    {
+        // Any int is accepted, including values outside MinValue..MaxValue.
+        return new Decimal_9_2(value);
+    }
+
+    public static int SerializedSize()
+    {
+        // Must match the byte count that Serialize writes and Deserialize reads.
+        return sizeof(int);
+    }
+
+    public static int Serialize(Decimal_9_2 d, Span<byte> buffer)
+    {
+        var x = d._value;
+        // Little-endian on every host, so both processes agree. BinaryPrimitives throws
+        // ArgumentOutOfRangeException if the buffer is shorter than 4 bytes.
+        BinaryPrimitives.WriteInt32LittleEndian(buffer, x);
+        return sizeof(int);
+    }
+
+    public static Decimal_9_2 Deserialize(ReadOnlySpan<byte> buffer)
+    {
+        return new Decimal_9_2(BinaryPrimitives.ReadInt32LittleEndian(buffer));
+    }
+
+    /// <summary>
+    /// Static fields initialize in declaration order. These limits must stay above MaxValue and
+    /// MinValue, which run the checking constructor.
+    /// </summary>
+    private static readonly decimal _scale = (decimal)Math.Pow(10, MaxScale);
+    /// <summary>
+    /// (10^9 - 1) / 100 = 9999999.99.
+    /// </summary>
+    private static readonly decimal _maxValue = (((decimal)Math.Pow(10, MaxPrecision)) - 1) / _scale;
+    private static readonly decimal _minValue = -_maxValue;
+
+    public static Decimal_9_2 MaxValue = new Decimal_9_2(_maxValue);
+
+    public static Decimal_9_2 MinValue = new Decimal_9_2(_minValue);
+}

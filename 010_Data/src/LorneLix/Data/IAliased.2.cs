@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace lornelix.Data
+{
+	public interface IAliased
+	{
+		IList<string> Aliases { get; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace lornelix.Data
+{
+	public interface IGettableTemporal
+	{
+		TemporalContext Context { get; }
+	}
+}

@@ -1,0 +1,12 @@
+namespace lornelix.Data
+{
+	/// <summary>
+	/// The self-referencing constraint makes Next and Previous return the concrete interval type.
+	/// </summary>
+	public interface IInterval<TInterval> : IInterval
+	where TInterval : class, IInterval<TInterval>
+	{
+		TInterval Next();
+		TInterval Previous();
+	}
+}

@@ -1,0 +1,7 @@
+namespace lornelix.Data
+{
+	public interface ISettableTemporal
+	{
+		TemporalContext Context { set; }
+	}
+}

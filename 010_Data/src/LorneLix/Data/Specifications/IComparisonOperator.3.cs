@@ -1,0 +1,9 @@
+using System.Linq.Expressions;
+
+namespace lornelix.Data.Specifications
+{
+	public interface IComparisonOperator 
+	{
+		string Description { get; }
+	}
+}

@@ -1,0 +1,8 @@
+namespace lornelix.Data.Specifications
+{
+	public interface ILogicalConnectiveSpecification
+	{
+		bool HasLogicalPrecedence(ILogicalConnectiveSpecification other);
+		string NaturalLanguageConnective { get; }
+	}
+}

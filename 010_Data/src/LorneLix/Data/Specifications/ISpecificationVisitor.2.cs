@@ -1,0 +1,7 @@
+namespace lornelix.Data.Specifications
+{
+	public interface ISpecificationVisitor<T>
+	{
+		void Visit(ISpecification<T> visitable);
+	}
+}

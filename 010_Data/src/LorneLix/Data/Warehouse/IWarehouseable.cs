@@ -1,0 +1,10 @@
+using System;
+
+namespace lornelix.Data.Warehouse
+{
+	public interface IWarehouseable
+	{
+		Guid Id { get; }
+		string Name { get; }
+	}
+}
