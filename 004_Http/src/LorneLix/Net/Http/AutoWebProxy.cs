@@ -4,7 +4,7 @@ using System.Net;
 using System.Runtime.InteropServices;
 using lornelix.Diagnostics;
 
-namespace lornelix.Net.Http
+namespace LorneLix.Net.Http
 {
     /// <summary>
     /// Resolves the proxy for each request by asking WinHTTP to evaluate the configuration script;

@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Net;
 
-namespace lornelix.Net.Http
+namespace LorneLix.Net.Http
 {
     /// <summary>
     /// Setting Cancel stops the retry; otherwise NewCredentials is the replacement to try after the

@@ -2,7 +2,7 @@ using System;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace lornelix.Net.Http
+namespace LorneLix.Net.Http
 {
     /// <summary>
     /// Stored text is bound to this machine; any user on it can decrypt, and other machines cannot.

@@ -346,6 +346,16 @@ namespace LorneLix.Net.Http
         /// </summary>
         /// <param name="uri">The URI.</param>
         /// <param name="output">The output.</param>
+        public static void GetUri(Uri uri, Stream output, ICredentials httpCredentials)
+        {
+            GetUri(uri, output, httpCredentials, null);
+        }
+
+        /// <summary>
+        /// Gets the URI.
+        /// </summary>
+        /// <param name="uri">The URI.</param>
+        /// <param name="output">The output.</param>
         public static void GetUri(Uri uri, Stream output, ICredentials httpCredentials, HttpProgressEventHandler httpProgress)
         {
             var logger = Logger;

@@ -1,6 +1,6 @@
 using System.Net;
 
-namespace lornelix.Net.Http
+namespace LorneLix.Net.Http
 {
 	/// <summary>
 	/// Form that contains a ProxySettingsUserControl and some buttons.
@@ -12,7 +12,7 @@ namespace lornelix.Net.Http
 		private System.Windows.Forms.Button ok_Button;
 		private System.Windows.Forms.Button cancel_Button;
 		private System.Windows.Forms.PictureBox security_PictureBox;
-		private lornelix.Net.Http.ProxySettingsUserControl proxySettingsUserControl;
+		private LorneLix.Net.Http.ProxySettingsUserControl proxySettingsUserControl;
 		#endregion
 
 		private System.ComponentModel.Container components = null;
@@ -72,7 +72,7 @@ namespace lornelix.Net.Http
 		private void InitializeComponent()
 		{
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ProxySettingsForm));
-			this.proxySettingsUserControl = new lornelix.Net.Http.ProxySettingsUserControl();
+			this.proxySettingsUserControl = new LorneLix.Net.Http.ProxySettingsUserControl();
 			this.buttons_Panel = new System.Windows.Forms.Panel();
 			this.ok_Button = new System.Windows.Forms.Button();
 			this.cancel_Button = new System.Windows.Forms.Button();
