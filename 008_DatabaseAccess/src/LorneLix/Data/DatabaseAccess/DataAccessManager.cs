@@ -2,6 +2,7 @@
 using LorneLix.Data.DatabaseAccess.EventArgs;
 using LorneLix.Data.DatabaseAccess.Exceptions;
 using LorneLix.Data.DatabaseAccess.Interfaces;
+using LorneLix.Net.Http;
 using Serilog;
 using Serilog.Filters;
 using System;

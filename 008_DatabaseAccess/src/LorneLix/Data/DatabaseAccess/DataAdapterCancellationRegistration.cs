@@ -1,7 +1,7 @@
 using System.Data;
 using System.Threading;
 
-namespace lornelix.Data.DatabaseAccess
+namespace LorneLix.Data.DatabaseAccess
 {
     public abstract class DataAdapterCancellationRegistration : CancellationRegistration
     {

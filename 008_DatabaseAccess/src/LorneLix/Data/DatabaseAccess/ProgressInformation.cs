@@ -1,4 +1,4 @@
-namespace lornelix.Data.DatabaseAccess
+namespace LorneLix.Data.DatabaseAccess
 {
     /// <summary>
     /// Represents the progress of a table update.

@@ -5,7 +5,7 @@ namespace LorneLix.Data.DatabaseAccess
     /// <summary>
     /// Holds one progress value. Its range is not checked here.
     /// </summary>
-    public class UpdateProgressCallbackEventArgs : EventArgs
+    public class UpdateProgressCallbackEventArgs : System.EventArgs
     {
         private float _Progress;
         public UpdateProgressCallbackEventArgs(float progress)

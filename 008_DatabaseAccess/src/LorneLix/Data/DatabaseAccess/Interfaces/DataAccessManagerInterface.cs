@@ -10,6 +10,8 @@ using LorneLix.Data.DatabaseAccess.Interfaces.Common.DatabasePasswordChallenge;
 
 namespace LorneLix.Data.DatabaseAccess.Interfaces
 {
+    using EventArgs = System.EventArgs;
+
     /// <summary>
     /// Provides a user interface (GUI) for the Data Access Manager. This UserControl (Panel) is what
     /// an application will show if a developer chooses to use the GUI to setup their data sources.

@@ -8,6 +8,8 @@ using LorneLix.Data.DatabaseAccess.Exceptions;
 
 namespace LorneLix.Data.DatabaseAccess.Interfaces
 {
+	using EventArgs = System.EventArgs;
+
 	public partial class DataSourceSettings : System.Windows.Forms.Form
 	{
 		/// <summary>

@@ -13,6 +13,8 @@ using Serilog;
 
 namespace LorneLix.Data.DatabaseAccess.Interfaces
 {
+    using EventArgs = System.EventArgs;
+
     /// <summary>
     /// Summary description for MSSQLConnStringDialog.
     /// </summary>

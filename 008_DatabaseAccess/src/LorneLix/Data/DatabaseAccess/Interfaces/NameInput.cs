@@ -7,6 +7,8 @@ using System.Windows.Forms;
 
 namespace LorneLix.Data.DatabaseAccess.Interfaces
 {
+    using EventArgs = System.EventArgs;
+
     /// <summary>
     /// This dialog allows you to enter the name of a new database.
     /// </summary>
