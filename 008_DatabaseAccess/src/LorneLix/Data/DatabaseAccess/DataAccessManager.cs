@@ -942,7 +942,7 @@ namespace LorneLix.Data.DatabaseAccess
         }
 
 
-        public static (int updatedCount, int insertedCount, int deletedCount) UpdateData(DataTable dataTable, DataOperation existingUpdate)
+        public static (int insertedCount, int updatedCount, int deletedCount) UpdateData(DataTable dataTable, DataOperation existingUpdate)
         {
             lock (TheBigLock)
             {
@@ -967,12 +967,12 @@ namespace LorneLix.Data.DatabaseAccess
             }
         }
 
-        public static (int updatedCount, int insertedCount, int deletedCount) UpdateData(DataTable dataTable, string dataAdapterId)
+        public static (int insertedCount, int updatedCount, int deletedCount) UpdateData(DataTable dataTable, string dataAdapterId)
         {
             return UpdateData(dataTable, dataAdapterId, CancellationToken.None);
         }
 
-        public static (int updatedCount, int insertedCount, int deletedCount) UpdateData(DataTable dataTable, string dataAdapterId, CancellationToken cancellationToken)
+        public static (int insertedCount, int updatedCount, int deletedCount) UpdateData(DataTable dataTable, string dataAdapterId, CancellationToken cancellationToken)
         {
             lock (TheBigLock)
             {

@@ -1005,8 +1005,8 @@ namespace LorneLix.Data.DatabaseAccess
 
                     // Uses whatever connection the DeleteCommand already has, not a DataOperation,
                     // so no transaction is started here. A command that has never been bound to a
-                    // connection throws a NullReferenceException.
-                    activeConnection = dataAdapter.DeleteCommand.Connection;
+                    // connection is bound to the active connection string.
+                    activeConnection = dataAdapter.DeleteCommand.Connection ?? (dataAdapter.DeleteCommand.Connection = (DbConnection)GetActiveConnection());
 
                     SetDeleteParameters(dataAdapter, parameters);
 
