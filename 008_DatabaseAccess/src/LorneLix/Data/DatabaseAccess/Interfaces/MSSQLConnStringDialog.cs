@@ -198,6 +198,13 @@ namespace LorneLix.Data.DatabaseAccess.Interfaces
             return null;
         }
 
+        /// <summary>
+        /// Where the server scan sends its query: the broadcast address, unless the appSettings key
+        /// "SqlServerBrowserAddress" names another.
+        /// </summary>
+        private static IPAddress SqlServerBrowserAddress =>
+            IPAddress.TryParse(System.Configuration.ConfigurationManager.AppSettings["SqlServerBrowserAddress"], out var address) ? address : IPAddress.Broadcast;
+
         public string[] GetServers()
         {
             Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
@@ -212,7 +219,7 @@ namespace LorneLix.Data.DatabaseAccess.Interfaces
 
                 // Broadcast to UDP 1434, the SQL Server Browser port. Each responding instance
                 // sends its own datagram.
-                IPEndPoint endPt = new IPEndPoint(IPAddress.Broadcast, 1434);
+                IPEndPoint endPt = new IPEndPoint(SqlServerBrowserAddress, 1434);
                 s.SendTo(buffer, endPt);
 
                 int nBytesRead = 0;
@@ -241,9 +248,9 @@ namespace LorneLix.Data.DatabaseAccess.Interfaces
             {
                 // A timeout here is the normal end of the scan, so whatever was collected so far
                 // is still returned.
-                if ((e.ErrorCode == 10060) || (e.ErrorCode == 10065))
+                if ((e.ErrorCode == 10060) || (e.ErrorCode == 10065) || (e.SocketErrorCode == SocketError.WouldBlock))
                 {
-                    // Connection timed-out or Host Unreachable.  Do nothing
+                    // Connection timed-out (Mono reports a receive timeout as WouldBlock) or Host Unreachable.  Do nothing
                 }
                 else
                 {

@@ -71,7 +71,6 @@ namespace LorneLix.Data.DatabaseAccess.Interfaces
 			// btnDone
 			// 
 			this.btnDone.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-			this.btnDone.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.btnDone.Location = new System.Drawing.Point(564, 6);
 			this.btnDone.Name = "btnDone";
 			this.btnDone.Size = new System.Drawing.Size(70, 23);
@@ -92,6 +91,7 @@ namespace LorneLix.Data.DatabaseAccess.Interfaces
 			this.AcceptButton = this.btnDone;
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.CancelButton = this.cancelButton;
+			this.cancelButton.DialogResult = System.Windows.Forms.DialogResult.None;
 			this.ClientSize = new System.Drawing.Size(798, 486);
 			this.ControlBox = false;
 			this.Controls.Add(this.pnlMain);
@@ -139,8 +139,8 @@ namespace LorneLix.Data.DatabaseAccess.Interfaces
 
 		#region Events
 		/// <summary>
-		/// btnDone already carries DialogResult.OK, so a failed check must reset the result to None
-		/// to keep the form open.
+		/// btnDone carries no DialogResult of its own (under Mono a result once set closes the
+		/// form), so only a passed check closes the form.
 		/// </summary>
 		private void btnDone_Click(object sender, System.EventArgs e)
 		{
@@ -170,8 +170,8 @@ namespace LorneLix.Data.DatabaseAccess.Interfaces
 		{
 			// This also runs on the Escape key, since the button is the form's CancelButton. Any
 			// answer other than Yes keeps the form open.
-			if (MessageBox.Show("Are you certain you want to cancel and discard all changes?","Confirm cancel",MessageBoxButtons.YesNo,MessageBoxIcon.Question) != DialogResult.Yes)
-				DialogResult = DialogResult.None;
+			if (MessageBox.Show("Are you certain you want to cancel and discard all changes?","Confirm cancel",MessageBoxButtons.YesNo,MessageBoxIcon.Question) == DialogResult.Yes)
+				DialogResult = DialogResult.Cancel;
 		}
 		#endregion
 	}
