@@ -39,6 +39,9 @@ namespace LorneLix.Tests.Logging
         [Fact]
         public void OldFilesAreDeletedWhenTheFolderGrowsPastItsLimit()
         {
+            // The folder holds only this test process's logs: start it empty.
+            if (Directory.Exists(TextLogger.LogFolder))
+                Directory.Delete(TextLogger.LogFolder, true);
             Directory.CreateDirectory(TextLogger.LogFolder);
             var old = Enumerable.Range(0, 3).Select(i => Path.Combine(TextLogger.LogFolder, "old" + i + ".txt")).ToArray();
             for (var i = 0; i < old.Length; i++)
