@@ -9,6 +9,7 @@ using Serilog.Formatting.Compact;
 using Serilog.Formatting.Json;
 using Serilog.Sinks.File.GZip;
 using Serilog.Sinks.File.Header;
+using Serilog.Sinks.File;
 using System.IO.Compression;
 using LorneLix.Core;
 

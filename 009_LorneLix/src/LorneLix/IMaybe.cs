@@ -1,4 +1,4 @@
-namespace lornelix
+namespace LorneLix
 {
     /// <summary>
     /// Value is meaningful only when HasValue is true; covariant in T.

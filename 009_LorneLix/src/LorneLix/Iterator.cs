@@ -261,6 +261,10 @@ namespace LorneLix
             /// </summary>
             public override int GetCountBetween(T start, T end) => Math.Abs(((IIterableCount<T>)start).IterationCountTo(end)) + 1;
 
+            // Without a static constructor the runtime may build Instance before first use, for a T
+            // that is no IIterableCount, where the constructor above throws.
+            static CountingIterator() { }
+
             public static CountingIterator Instance = new CountingIterator();
         }
     }

@@ -1434,7 +1434,7 @@ namespace LorneLix.Collections
             this.RemoveRange(start, end);
         }
 
-        Maybe<(TKey start, TKey end, TData data)> IReadonlyRangeKeyedDictionary<TKey, TData>.GetRange(in TKey key)
+        Maybe<(TKey Start, TKey End, TData Data)> IReadonlyRangeKeyedDictionary<TKey, TData>.GetRange(in TKey key)
         {
             return GetRange(key);
         }
@@ -1473,7 +1473,7 @@ namespace LorneLix.Collections
         /// The read lock stays held from the first MoveNext until the loop ends or the enumerator
         /// is disposed, so writers wait for the whole enumeration.
         /// </summary>
-        public IEnumerable<(TKey start, TKey end, TData data)> Ranges
+        public IEnumerable<(TKey Start, TKey End, TData Data)> Ranges
         {
             get
             {
@@ -1492,6 +1492,23 @@ namespace LorneLix.Collections
                 {
                     _lock.ExitReadLock();
                 }
+            }
+        }
+
+        /// <summary>
+        /// The stored ranges that overlap range, each clipped to it.
+        /// </summary>
+        public IEnumerable<(TKey Start, TKey End, TData Data)> GetRanges(IRange<TKey> range)
+        {
+            foreach (var stored in Ranges)
+            {
+                if (_keyComparer.Compare(stored.Start, range.End) > 0)
+                    yield break;
+                if (_keyComparer.Compare(stored.End, range.Start) < 0)
+                    continue;
+                yield return (_keyComparer.Compare(stored.Start, range.Start) < 0 ? range.Start : stored.Start,
+                              _keyComparer.Compare(stored.End, range.End) > 0 ? range.End : stored.End,
+                              stored.Data);
             }
         }
 

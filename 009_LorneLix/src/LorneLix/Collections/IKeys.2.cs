@@ -1,4 +1,4 @@
-namespace lornelix.Collections
+namespace LorneLix.Collections
 {
     using System.Collections.Generic;
 

@@ -9,5 +9,6 @@ namespace LorneLix.Collections
     {
         bool ContainsKey(in TKey key);
         Maybe<TData> Get(in TKey key);
+        IEnumerable<TKey> Keys { get; }
     }
 }

@@ -14,19 +14,19 @@ namespace LorneLix.Collections
         /// <summary>
         /// Each range is returned with inclusive Start and End and its stored value.
         /// </summary>
-        IEnumerable<(TKey Start, TKey End, TData Value)> Ranges { get; }
+        IEnumerable<(TKey Start, TKey End, TData Data)> Ranges { get; }
         int RangeCount { get; }
 
         /// <summary>
         /// returns the containing range (inclusive) for a key.. maybe
         /// </summary>
-        Maybe<(TKey Start, TKey End, TData Value)> GetRange(in TKey key);
+        Maybe<(TKey Start, TKey End, TData Data)> GetRange(in TKey key);
 
         /// <summary>
         /// Intersection of the ranges of data within the other range
         /// returns overlapping Ranges only (NOT the ranges overlap + connect)
         /// </summary>
-        IEnumerable<(TKey Start, TKey End, TData Value)> GetRanges(IRange<TKey> range);
+        IEnumerable<(TKey Start, TKey End, TData Data)> GetRanges(IRange<TKey> range);
 
         /// <summary>
         /// Returns default(TKey) if not found

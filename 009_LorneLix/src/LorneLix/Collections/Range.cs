@@ -1,6 +1,6 @@
 namespace LorneLix.Collections
 {
-    public static class Range
+    public static partial class Range
     {
         /// <summary>
         /// Lets the item type be inferred from start and end.

@@ -16,7 +16,7 @@ namespace LorneLix.Collections
             IReadonlyRangeKeyedDictionary<TKey, TDataRight> right,
             System.Func<TDataLeft, TDataRight, TDataMerged> merge)
         {
-            var range = new RangeKeyedDictionary<TKey, TDataMerged>();
+            var range = new ConcurrentRangeKeyedDictionary<TKey, TDataMerged>();
 
             // Two empty inputs give an empty result without building the boundary list.
             if (left.RangeCount == 0 && right.RangeCount == 0)
@@ -95,7 +95,7 @@ namespace LorneLix.Collections
             IReadonlyRangeKeyedDictionary<TKey, TDataRight> right,
             System.Func<Maybe<TDataLeft>, Maybe<TDataRight>, TDataMerged> merge)
         {
-            var range = new RangeKeyedDictionary<TKey, TDataMerged>();
+            var range = new ConcurrentRangeKeyedDictionary<TKey, TDataMerged>();
 
             // Two empty inputs give an empty result without building the boundary list.
             if (left.RangeCount == 0 && right.RangeCount == 0)
@@ -171,7 +171,7 @@ namespace LorneLix.Collections
         /// </summary>
         public static IRangeKeyedDictionary<TKey, TData> Subset<TKey, TData>(this IReadonlyRangeKeyedDictionary<TKey, TData> range, TKey start, TKey end)
         {
-            var subRange = new RangeKeyedDictionary<TKey, TData>();
+            var subRange = new ConcurrentRangeKeyedDictionary<TKey, TData>();
 
             // An empty map gives an empty result whatever the span.
             if (range.RangeCount == 0)

@@ -84,7 +84,7 @@ namespace LorneLix.Collections
         private IEqualityComparer<TData> DataComparer => EqualityComparer<TData>.Default;
         private IIterator<TKey> Iterator => Iterator<TKey>.Default;
 
-        public IEnumerable<(TKey start, TKey end, TData data)> Ranges
+        public IEnumerable<(TKey Start, TKey End, TData Data)> Ranges
         {
             get
             {
@@ -182,7 +182,7 @@ namespace LorneLix.Collections
             return Maybe.Create((_keys[index.Value], _keys[index.Value + 1], _data[dataIndex]));
         }
 
-        public IEnumerable<(TKey start, TKey end, TData data)> GetRanges(IRange<TKey> range)
+        public IEnumerable<(TKey Start, TKey End, TData Data)> GetRanges(IRange<TKey> range)
         {
             var keyComparer = KeyComparer;
             var start = range.Start;
@@ -203,6 +203,8 @@ namespace LorneLix.Collections
                 else
                     startIndex--;
             }
+            else if (startIndex % 2 > 0)
+                startIndex--;
 
             var end = range.End;
             var endIndex = GetFirstIndexOf(end, _keys, keyComparer);
@@ -218,6 +220,8 @@ namespace LorneLix.Collections
                 if (!isEndInRange)
                     end = _keys[endIndex - 1];
             }
+            else if (endIndex % 2 == 0)
+                endIndex++;
 
             if (endIndex == startIndex)
             {
@@ -405,7 +409,7 @@ namespace LorneLix.Collections
                 EnumerableEqualityComparer<TData>.Default.GetHashCode(_data));
         }
 
-        Maybe<(TKey start, TKey end, TData data)> IReadonlyRangeKeyedDictionary<TKey, TData>.GetRange(in TKey key) =>
+        Maybe<(TKey Start, TKey End, TData Data)> IReadonlyRangeKeyedDictionary<TKey, TData>.GetRange(in TKey key) =>
             GetRange(in key);
 
         TKey IReadonlyRangeKeyedDictionary<TKey, TData>.FirstWithValueOrDefault(in TData value) =>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using LorneLix.Annotations.CodeQuality;
-using LorneLix.System;
 
 namespace LorneLix.Collections
 {

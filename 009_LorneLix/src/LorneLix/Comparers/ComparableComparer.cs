@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 #endregion
 
-namespace lornelix.Comparers
+namespace LorneLix.Comparers
 {
     public class ComparableComparer<T> : Comparer<T>
         where T : IComparable<T>

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 #endregion
 
-namespace lornelix.Comparers
+namespace LorneLix.Comparers
 {
     /// <summary>
     /// Holds the shared null ordering used by DelegatedComparer&lt;T&gt;.

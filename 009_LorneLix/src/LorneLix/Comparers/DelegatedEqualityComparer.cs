@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 #endregion
 
-namespace lornelix.Comparers
+namespace LorneLix.Comparers
 {
     /// <summary>
     /// Items are equal when their selected values are equal under the default comparer of

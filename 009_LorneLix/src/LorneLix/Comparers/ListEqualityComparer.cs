@@ -6,7 +6,7 @@ using System.Linq;
 
 #endregion
 
-namespace lornelix.Comparers
+namespace LorneLix.Comparers
 {
     /// <summary>
     /// Two lists are equal when they have the same count and the same items in the same order under

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 #endregion
 
-namespace lornelix.Comparers
+namespace LorneLix.Comparers
 {
     /// <summary>
     /// Wraps one comparer so it serves as a proxy comparer where object and proxy share type T, and

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 #endregion
 
-namespace lornelix.Comparers
+namespace LorneLix.Comparers
 {
     public class RangeContainsComparer<T> : Comparer<IRange<T>>
         where T : IComparable<T>

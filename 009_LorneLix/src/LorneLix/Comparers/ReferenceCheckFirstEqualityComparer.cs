@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 #endregion
 
-namespace lornelix.Comparers
+namespace LorneLix.Comparers
 {
     /// <summary>
     /// Short-circuits on the same reference before asking the wrapped comparer, through both the

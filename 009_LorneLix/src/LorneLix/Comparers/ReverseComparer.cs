@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 #endregion
 
-namespace lornelix.Comparers
+namespace LorneLix.Comparers
 {
     /// <summary>
     /// Reverses the order by swapping the arguments instead of negating the result, because

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace lornelix.Converters
+namespace LorneLix.Converters
 {
     /// <summary>
     /// Both overloads are lazy: the converter runs per element when the result is enumerated, and

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using lornelix.Diagnostics;
 
-namespace lornelix.Disposables
+namespace LorneLix.Disposables
 {
   /// <summary>
   /// Provides a generic <see cref="IDisposable"/> implementation that executes a user defined

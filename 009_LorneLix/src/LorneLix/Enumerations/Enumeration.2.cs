@@ -6,7 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 
-namespace lornelix.Enumerations
+namespace LorneLix.Enumerations
 {
     /// <summary>
     /// Nothing is cached here, and no data contract or type converter is attached; every lookup

@@ -7,9 +7,9 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
-using lornelix.TypeConverters;
+using LorneLix.TypeConverters;
 
-namespace lornelix.Enumerations
+namespace LorneLix.Enumerations
 {
     /// <summary>
     /// Only _value is in the data contract. On deserialization, GetRealObject replaces the new

@@ -4,7 +4,7 @@ using System;
 
 #endregion
 
-namespace lornelix.Extensions
+namespace LorneLix.Extensions
 {
     public static class ArrayExtensions
     {

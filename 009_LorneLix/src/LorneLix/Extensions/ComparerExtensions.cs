@@ -1,11 +1,11 @@
 #region Usings
 using System;
 using System.Collections.Generic;
-using lornelix.Comparers;
+using LorneLix.Comparers;
 
 #endregion
 
-namespace lornelix.Extensions
+namespace LorneLix.Extensions
 {
     /// <summary>
     /// Calling Reverse twice wraps the comparer twice rather than returning the original.

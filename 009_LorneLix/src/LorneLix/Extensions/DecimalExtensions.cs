@@ -1,6 +1,6 @@
 using System;
 
-namespace lornelix.Extensions
+namespace LorneLix.Extensions
 {
 	public static class DecimalExtensions
 	{

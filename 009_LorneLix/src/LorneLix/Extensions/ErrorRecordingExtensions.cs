@@ -3,11 +3,11 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq.Expressions;
-using lornelix.ErrorRecording;
+using LorneLix.ErrorRecording;
 
 #endregion
 
-namespace lornelix.Extensions
+namespace LorneLix.Extensions
 {
     /// <summary>
     /// Every entity shares this one static recorder, and each method here only forwards to it.

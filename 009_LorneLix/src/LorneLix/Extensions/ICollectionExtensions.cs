@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 #endregion
 
-namespace lornelix.Extensions
+namespace LorneLix.Extensions
 {
     public static class ICollectionExtensions
     {

@@ -6,7 +6,7 @@ using System.Linq;
 
 #endregion
 
-namespace lornelix.Extensions
+namespace LorneLix.Extensions
 {
     public static class IListExtensions
     {

@@ -5,11 +5,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using lornelix.Enumerations;
+using LorneLix.Enumerations;
 
 #endregion
 
-namespace lornelix.Extensions
+namespace LorneLix.Extensions
 {
     public static class ObservableCollectionExtensions
     {

@@ -6,7 +6,7 @@ using System.Linq.Expressions;
 
 #endregion
 
-namespace lornelix.Extensions
+namespace LorneLix.Extensions
 {
     public static class ReflectionExtensions
     {

@@ -7,7 +7,7 @@ using System.Windows.Threading;
 
 #endregion
 
-namespace lornelix.Extensions
+namespace LorneLix.Extensions
 {
     public static class TaskExtensions
     {

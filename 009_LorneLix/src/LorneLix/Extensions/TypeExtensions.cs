@@ -7,7 +7,7 @@ using System.Text;
 
 #endregion
 
-namespace lornelix.Extensions
+namespace LorneLix.Extensions
 {
     public static class TypeExtensions
     {
