@@ -61,7 +61,7 @@ namespace LorneLix.Data
         {
             var tmp = new DayInterval(time);
 
-            return Caching.InternCache<DayInterval>.GetReference(tmp);
+            return LorneLix.Caching.InternCache<DayInterval>.GetReference(tmp);
         }
 
         /// <summary>

@@ -2,7 +2,7 @@ namespace LorneLix.Data
 {
     using System;
     using System.Linq.Expressions;
-    using Extensions;
+    using LorneLix.Extensions;
 
     using Serilog;
 

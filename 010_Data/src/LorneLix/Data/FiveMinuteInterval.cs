@@ -22,12 +22,12 @@ namespace LorneLix.Data
         /// </summary>
         public static FiveMinuteInterval Get(DateTimeOffset time)
         {
-            var interval = Caching.InternCache<FiveMinuteInterval>
+            var interval = LorneLix.Caching.InternCache<FiveMinuteInterval>
                 .GetReferenceByProxy(time, comparer,
                                      t =>
                                       {
                                           var tmp = new FiveMinuteInterval(t);
-                                          return Caching.InternCache<FiveMinuteInterval>.GetReference(tmp);
+                                          return LorneLix.Caching.InternCache<FiveMinuteInterval>.GetReference(tmp);
                                       });
 
             return interval;

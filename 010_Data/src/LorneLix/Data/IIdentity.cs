@@ -1,6 +1,6 @@
 using System;
 
-namespace lornelix.Data
+namespace LorneLix.Data
 {
 	/// <summary>
 	/// Adds Generic Equatable Typing along with a strongly typed identity.

@@ -1,6 +1,6 @@
 using System;
 
-namespace lornelix.Data
+namespace LorneLix.Data
 {
 	/// <summary>
 	/// Supports IIdentity with a dynamic interval. Useful for certain optimization scenarios. Ensure that .Equals does not test the Interval for equality.

@@ -1,10 +1,10 @@
-namespace lornelix.Data
+namespace LorneLix.Data
 {
 	/// <summary>
 	/// The self-referencing constraint makes Next and Previous return the concrete interval type.
 	/// </summary>
 	public interface IInterval<TInterval> : IInterval
-	where TInterval : class, IInterval<TInterval>
+	where TInterval : IInterval<TInterval>
 	{
 		TInterval Next();
 		TInterval Previous();

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Diagnostics.CodeAnalysis;
 using System.Diagnostics.Contracts;
-using lornelix.Data;
+using LorneLix.Data;
 
 #region Lornelix Usings
 
@@ -11,7 +11,7 @@ using System.CodeDom.Compiler;
 #endregion
 
 // Contract classes for interfaces that are generally public.
-namespace lornelix.Data
+namespace LorneLix.Data
 {
     /// <summary>
     /// <see cref="IInterval"/> Contract.

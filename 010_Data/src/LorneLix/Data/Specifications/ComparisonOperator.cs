@@ -2,9 +2,9 @@ using System;
 using System.CodeDom.Compiler;
 using System.Linq.Expressions;
 using System.Runtime.Serialization;
-using lornelix.Data.Specifications.Visitors;
+using LorneLix.Data.Specifications.Visitors;
 
-namespace lornelix.Data.Specifications
+namespace LorneLix.Data.Specifications
 {
     /// <summary>
     /// Holds shared equality and inequality instances per T. Each operator class also exposes its

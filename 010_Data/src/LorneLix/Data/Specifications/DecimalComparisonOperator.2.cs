@@ -5,9 +5,9 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Runtime.Serialization;
-using lornelix.Extensions;
+using LorneLix.Extensions;
 
-namespace lornelix.Data.Specifications
+namespace LorneLix.Data.Specifications
 {
     [KnownType("GetKnownTypesForSerialization")]
     [DataContract(Namespace = "LorneLix.DataContracts")]

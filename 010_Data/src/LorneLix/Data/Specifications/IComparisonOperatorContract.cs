@@ -4,7 +4,7 @@ using System.Diagnostics.Contracts;
 using System.Linq.Expressions;
 
 
-namespace lornelix.Data.Specifications
+namespace LorneLix.Data.Specifications
 {
     [GeneratedCode("Marked as GeneratedCode to prevent code analysis from complaining.", "0")]
     [ContractClassFor(typeof(IComparisonOperator<>))]

@@ -1,8 +1,8 @@
 using System.CodeDom.Compiler;
 using System.Diagnostics.Contracts;
-using lornelix.Data.Specifications.Visitors;
+using LorneLix.Data.Specifications.Visitors;
 
-namespace lornelix.Data.Specifications
+namespace LorneLix.Data.Specifications
 {
     [GeneratedCode("Marked as GeneratedCode to prevent code analysis from complaining.", "0")]
     [ContractClassFor(typeof(ISpecificationVisitor<>))]

@@ -1,9 +1,9 @@
 using System;
 using System.Linq.Expressions;
 using System.Runtime.Serialization;
-using lornelix.Data.Specifications.Visitors;
+using LorneLix.Data.Specifications.Visitors;
 
-namespace lornelix.Data.Specifications
+namespace LorneLix.Data.Specifications
 {
     /// <summary>
     /// Logical negation of one inner rule. It binds tighter than every other connective.

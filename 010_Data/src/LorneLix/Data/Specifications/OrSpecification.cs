@@ -2,9 +2,9 @@ using System;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.Serialization;
-using lornelix.Data.Specifications.Visitors;
+using LorneLix.Data.Specifications.Visitors;
 
-namespace lornelix.Data.Specifications
+namespace LorneLix.Data.Specifications
 {
     /// <summary>
     /// Logical OR of two rules. It has the lowest precedence of the connectives.

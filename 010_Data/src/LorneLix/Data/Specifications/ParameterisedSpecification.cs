@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq.Expressions;
 using System.Runtime.Serialization;
 
-namespace lornelix.Data.Specifications
+namespace LorneLix.Data.Specifications
 {
     /// <summary>
     /// The base for a rule that compares one property of T against a fixed value using a pluggable
@@ -90,9 +90,9 @@ namespace lornelix.Data.Specifications
             var parameter = Expression.Parameter(typeof(T), "entity");
             // The value is embedded as a constant. A null value yields a typed constant of
             // decimal?, so the lifted comparison still type-checks.
-            var constant = Expression.Constant(ComparisonValue);
+            var constant = Expression.Constant(ComparisonValue, typeof(decimal?));
 
-            var property = Expression.Property(parameter, PropertyName);
+            var property = Expression.Convert(Expression.Property(parameter, PropertyName), typeof(decimal?));
 
             return Expression.Lambda<Func<T, bool>>(ComparisonOperator.GetExpression(property, constant), parameter);
         }

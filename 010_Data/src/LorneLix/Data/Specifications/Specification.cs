@@ -4,16 +4,16 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.Serialization;
 using System.Threading;
-using lornelix.Data.Specifications.Visitors;
+using LorneLix.Data.Specifications.Visitors;
 
-namespace lornelix.Data.Specifications
+namespace LorneLix.Data.Specifications
 {
     /// <summary>
     /// Base for all rules. The key names the rule in rendered text, and the predicate is built
     /// lazily and cached.
     /// </summary>
     [DataContract(Namespace = "LorneLix.DataContracts")]
-    public abstract class Specification<T> : ISpecification<T>
+    public abstract partial class Specification<T> : ISpecification<T>
     {
         public Specification(string key)
         {

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 
-namespace lornelix.Data.Warehouse
+namespace LorneLix.Data.Warehouse
 {
     /// <summary>
     /// Extracting type information in .NET serializers aren't relosed to assemblies and will 

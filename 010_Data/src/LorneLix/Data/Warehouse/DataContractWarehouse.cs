@@ -6,7 +6,7 @@ using System.Runtime.Serialization;
 using System.Xml;
 using lornelix.Diagnostics;
 
-namespace lornelix.Data.Warehouse
+namespace LorneLix.Data.Warehouse
 {
     /// <summary>
     /// Persists each item as DataContract XML through an ICrudStrategy that is keyed by Id. Load

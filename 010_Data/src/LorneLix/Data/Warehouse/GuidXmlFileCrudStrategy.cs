@@ -4,9 +4,9 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using lornelix.Diagnostics;
-using lornelix.Extensions.IO;
+using LorneLix.Extensions.IO;
 
-namespace lornelix.Data.Warehouse
+namespace LorneLix.Data.Warehouse
 {
     /// <summary>
     /// One file per item in a flat root directory, named "{guid}__{safeName}.xml". The Guid prefix
@@ -156,7 +156,7 @@ namespace lornelix.Data.Warehouse
             var path = GetFilePath(directory, id);
 
             // Keeps the original file name inside the FailedToLoad subdirectory.
-            var newLocation = Path.Combine(CreateDirectory(Path.Combine(directory, FAILED_BACKUP_DIRECTORY)), Path.GetFileName(path));
+            var newLocation = Path.Combine(CreateDirectory(Path.Combine(directory, FAILED_BACKUP_DIRECTORY)), Path.GetFileName(path) ?? string.Empty);
 
             try
             {

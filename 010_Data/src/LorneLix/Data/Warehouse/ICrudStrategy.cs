@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-namespace lornelix.Data.Warehouse
+namespace LorneLix.Data.Warehouse
 {
 	public interface ICrudStrategy
 	{

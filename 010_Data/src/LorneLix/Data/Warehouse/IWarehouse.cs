@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace lornelix.Data.Warehouse
+namespace LorneLix.Data.Warehouse
 {
 	public interface IWarehouse<T> where T : class, IWarehouseable
 	{

@@ -1,6 +1,6 @@
 using System;
 
-namespace lornelix.Data.Warehouse
+namespace LorneLix.Data.Warehouse
 {
 	public interface IWarehouseable
 	{

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using lornelix.Diagnostics;
-using lornelix.Extensions;
+using LorneLix.Extensions;
 
-namespace lornelix.Data.Warehouse
+namespace LorneLix.Data.Warehouse
 {
     /// <summary>
     /// This warehouse stores items in memory and does not persist between sessions.

@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.Xml;
 
-namespace lornelix.Data.Warehouse
+namespace LorneLix.Data.Warehouse
 {
     /// <summary>
     /// Resolves the name of a DataContract by reflecting the assemblies for the corresponding type..

@@ -4,13 +4,13 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
-using lornelix.Comparers;
-using lornelix.Data.Specifications;
+using LorneLix.Comparers;
+using LorneLix.Data.Specifications;
 using lornelix.Diagnostics;
-using lornelix.Extensions;
-using lornelix.Extensions.IO;
+using LorneLix.Extensions;
+using LorneLix.Extensions.IO;
 
-namespace lornelix.Data.Warehouse
+namespace LorneLix.Data.Warehouse
 {
     [Obsolete("Please use the DataContractWarehouse instead")]
     public class Warehouse<T> : IWarehouse<T> where T : class, IWarehouseable

@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
+using LorneLix.Data.Warehouse;
+using Xunit;
+
+namespace LorneLix.Tests.Data
+{
+    public class WarehouseTests
+    {
+        [Fact]
+        public void XmlFileWarehouseSavesLoadsDeletesAndRaisesItsEvents()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "warehouse-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                var warehouse = new DataContractWarehouse<Profile>(new GuidXmlFileCrudStrategy(folder));
+                var listener = new Listener();
+                warehouse.Saved += listener.OnSaved;
+                warehouse.Deleted += listener.OnDeleted;
+                var profile = new Profile { Id = Guid.NewGuid(), Name = "North/Main", Limit = 12.5m };
+
+                Assert.True(warehouse.Save(profile));
+                Assert.Equal(new[] { profile.Id + "__NorthMain.xml" }, Directory.GetFiles(folder).Select(Path.GetFileName));
+                Assert.True(warehouse.LoadById(profile.Id, out var loaded));
+                Assert.Equal("North/Main", loaded.Name);
+                Assert.Equal(12.5m, loaded.Limit);
+
+                profile.Name = "Renamed";
+                Assert.True(warehouse.Save(profile));
+                var other = new Profile { Id = Guid.NewGuid(), Name = "Other" };
+                Assert.True(warehouse.Save(other));
+                Assert.Equal(2, Directory.GetFiles(folder).Length);
+                Assert.True(warehouse.LoadAll(out var all));
+                Assert.Equal(new[] { "Other", "Renamed" }, all.Select(p => p.Name).OrderBy(n => n));
+
+                Assert.True(warehouse.Delete(profile));
+                Assert.False(warehouse.LoadById(profile.Id, out _));
+                Assert.Equal(new[] { profile, profile, other }, listener.Saved);
+                Assert.Equal(new[] { profile }, listener.Deleted);
+
+                // A file that does not read is moved aside, and a default item stands in for its id.
+                File.WriteAllText(Path.Combine(folder, other.Id + "__Other.xml"), "not xml");
+                var fallback = new Profile { Id = other.Id, Name = "Default" };
+                var withDefault = new DataContractWarehouse<Profile>(new GuidXmlFileCrudStrategy(folder), fallback);
+                Assert.True(withDefault.LoadById(other.Id, out var stand));
+                Assert.Same(fallback, stand);
+                Assert.True(File.Exists(Path.Combine(folder, "FailedToLoad", other.Id + "__Other.xml")));
+                Assert.True(withDefault.LoadAll(out var onlyDefault));
+                Assert.Same(fallback, onlyDefault.Single());
+                GC.KeepAlive(listener);
+            }
+            finally
+            {
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
+        [Fact]
+        public void InMemoryWarehouseKeepsItemsByIdAndRaisesItsEvents()
+        {
+            var warehouse = new InMemoryWarehouse<Profile>();
+            var listener = new Listener();
+            warehouse.Saved += listener.OnSaved;
+            warehouse.Deleted += listener.OnDeleted;
+            var profile = new Profile { Id = Guid.NewGuid(), Name = "One" };
+
+            Assert.True(warehouse.Save(profile));
+            Assert.True(warehouse.Save(new Profile { Id = profile.Id, Name = "Replaced" }));
+            Assert.True(warehouse.LoadById(profile.Id, out var loaded));
+            Assert.Equal("Replaced", loaded.Name);
+            Assert.False(warehouse.Save(null));
+            Assert.True(warehouse.Delete(loaded));
+            Assert.False(warehouse.Delete(loaded));
+            Assert.True(warehouse.LoadAll(out var all));
+            Assert.Empty(all);
+            Assert.Equal(2, listener.Saved.Count);
+            Assert.Equal(new[] { loaded }, listener.Deleted);
+
+            warehouse.Saved -= listener.OnSaved;
+            warehouse.Save(profile);
+            Assert.Equal(2, listener.Saved.Count);
+        }
+
+        [DataContract]
+        public sealed class Profile : IWarehouseable
+        {
+            [DataMember]
+            public Guid Id { get; set; }
+
+            [DataMember]
+            public string Name { get; set; }
+
+            [DataMember]
+            public decimal Limit { get; set; }
+        }
+
+        private sealed class Listener
+        {
+            public List<Profile> Saved { get; } = new List<Profile>();
+
+            public List<Profile> Deleted { get; } = new List<Profile>();
+
+            public void OnSaved(object sender, WarehouseNotificationEventArgs<Profile> e) => Saved.Add(e.Item);
+
+            public void OnDeleted(object sender, WarehouseNotificationEventArgs<Profile> e) => Deleted.Add(e.Item);
+        }
+    }
+}
