@@ -1,6 +1,6 @@
 using System;
 
-namespace lornelix.Configuration
+namespace LorneLix.Configuration
 {
     /// <summary>
     /// Represents the application wide configuration persister

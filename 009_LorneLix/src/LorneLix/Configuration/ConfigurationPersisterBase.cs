@@ -1,4 +1,4 @@
-namespace lornelix.Configuration
+namespace LorneLix.Configuration
 {
     using System;
     using System.Collections.Generic;
@@ -8,7 +8,7 @@ namespace lornelix.Configuration
     
     using lornelix.Diagnostics;
 
-    using lornelix.Disposables;
+    using LorneLix.Disposables;
 
     /// <summary>
     /// The Configuration Persister that can be used as a base class for other
@@ -551,7 +551,7 @@ namespace lornelix.Configuration
             /// <summary>
             /// Weak reference of <see cref="IConfigurable{T}"/>
             /// </summary>
-            private WeakReference<IConfigurable<T>> _configurable;
+            private LorneLix.WeakReference<IConfigurable<T>> _configurable;
 
             /// <summary>
             /// Initializes a new instance of the <see cref="RegistrationHolder{T}"/> class.
@@ -600,7 +600,7 @@ namespace lornelix.Configuration
 
                 private set
                 {
-                    _configurable = new WeakReference<IConfigurable<T>>(value);
+                    _configurable = new LorneLix.WeakReference<IConfigurable<T>>(value);
                 }
             }
         }

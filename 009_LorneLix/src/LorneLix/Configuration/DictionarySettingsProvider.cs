@@ -2,7 +2,7 @@ using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Globalization;
 
-namespace lornelix.Configuration
+namespace LorneLix.Configuration
 {
 	/// <summary>
 	/// Stores values as invariant-culture strings; the concurrent dictionary lets threads read and

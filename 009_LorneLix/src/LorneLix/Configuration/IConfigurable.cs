@@ -1,4 +1,4 @@
-namespace lornelix.Configuration
+namespace LorneLix.Configuration
 {
     using System;
 

@@ -2,7 +2,7 @@ using System;
 using System.CodeDom.Compiler;
 using System.Diagnostics.Contracts;
 
-namespace lornelix.Configuration
+namespace LorneLix.Configuration
 {
     #region IConfigurationPersister Contracts
 

@@ -1,4 +1,4 @@
-namespace lornelix.Configuration
+namespace LorneLix.Configuration
 {
     /// <summary>
     /// Builder step naming either a configuration section or a settings key.

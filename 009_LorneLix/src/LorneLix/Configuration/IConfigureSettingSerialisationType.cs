@@ -1,4 +1,4 @@
-namespace lornelix.Configuration
+namespace LorneLix.Configuration
 {
     /// <summary>
     /// Chooses how a mapped setting's value is written out: as plain text or as a data contract.

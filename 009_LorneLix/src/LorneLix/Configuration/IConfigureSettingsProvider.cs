@@ -1,7 +1,7 @@
 using System;
 using System.Configuration;
 
-namespace lornelix.Configuration
+namespace LorneLix.Configuration
 {
     /// <summary>
     /// Names the settings provider for a mapping, either by its type or as a ready instance.
@@ -10,6 +10,6 @@ namespace lornelix.Configuration
     {
         IConfigurationMappingBuilder UseSettingsProviderType(Type type);
 
-        IConfigurationMappingBuilder UseSettingsProvider(SettingsProvider settingsProvider);
+        IConfigurationMappingBuilder UseSettingsProvider(System.Configuration.SettingsProvider settingsProvider);
     }
 }

@@ -1,8 +1,8 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using lornelix.Converters;
+using LorneLix.Converters;
 
-namespace lornelix.Configuration
+namespace LorneLix.Configuration
 {
     /// <summary>
     /// Supplies the string conversion for a mapped property, either as a converter type or as a

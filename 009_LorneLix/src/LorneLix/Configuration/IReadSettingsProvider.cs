@@ -1,4 +1,4 @@
-namespace lornelix.Configuration
+namespace LorneLix.Configuration
 {
     /// <summary>
     /// Interface to represent something that is capable of reading of retrieving settings, typically this would be used by a dependency injected service so that they can receive settng values.

@@ -1,4 +1,4 @@
-namespace lornelix.Configuration
+namespace LorneLix.Configuration
 {
     /// <summary>
     /// Interface to represent something that is capable of writing of updating settings, typically this would be used by a dependency injected service so that they can write setting values.

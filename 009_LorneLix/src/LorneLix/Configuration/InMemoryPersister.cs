@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace lornelix.Configuration
+namespace LorneLix.Configuration
 {
 	/// <summary>
 	/// Keeps configuration objects in a dictionary for the lifetime of the instance; nothing is

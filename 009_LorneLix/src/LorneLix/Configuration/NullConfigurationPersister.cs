@@ -1,7 +1,7 @@
 using System;
-using lornelix.Disposables;
+using LorneLix.Disposables;
 
-namespace lornelix.Configuration
+namespace LorneLix.Configuration
 {
     /// <summary>
     /// Persister that stores nothing and reports nothing, for callers that need an

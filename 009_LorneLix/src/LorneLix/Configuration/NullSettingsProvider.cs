@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 
-namespace lornelix.Configuration
+namespace LorneLix.Configuration
 {
 	internal sealed class NullSettingsProvider : 
 		ISettingsProvider,

@@ -1,4 +1,4 @@
-namespace lornelix.Configuration
+namespace LorneLix.Configuration
 {
     /// <summary>
     /// Plain holder for one value, addressed by section and property name.

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace lornelix.Configuration
+namespace LorneLix.Configuration
 {
 	/// <summary>
 	/// Settings classes are validated on construction, so an invalid object can never be created.

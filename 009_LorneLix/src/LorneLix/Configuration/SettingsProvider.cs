@@ -3,9 +3,9 @@ using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 
-using lornelix.TypeConverters;
+using LorneLix.TypeConverters;
 
-namespace lornelix.Configuration
+namespace LorneLix.Configuration
 {
 	/// <summary>
 	/// Base for string-keyed providers; subclasses supply raw lookup and writing, this class adds

@@ -4,9 +4,9 @@ using System.ComponentModel;
 using System.Configuration;
 using System.Diagnostics.CodeAnalysis;
 
-using lornelix.TypeConverters;
+using LorneLix.TypeConverters;
 
-namespace lornelix.Configuration
+namespace LorneLix.Configuration
 {
 	/// <summary>
 	/// Reads and writes typed values through the standard SettingsProvider, using a per-key mapping
@@ -62,7 +62,7 @@ namespace lornelix.Configuration
 				}
 				catch (Exception ex)
 				{
-					Diagnostics.GLog.Error(
+					lornelix.Diagnostics.GLog.Error(
 						ex,
 						"Failed to convert setting with key '{0}' to type '{1}'. TypeConverter: {2}, Serialised value : {3}",
 						key.Key,

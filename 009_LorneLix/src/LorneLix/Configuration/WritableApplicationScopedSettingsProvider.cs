@@ -12,7 +12,7 @@ using System.Xml;
 using System.Xml.Serialization;
 
 
-namespace lornelix.Configuration
+namespace LorneLix.Configuration
 {
     // -------------------------------------------------------
     //

@@ -7,7 +7,7 @@ using System.Xml.Linq;
 
 using lornelix.Diagnostics;
 
-namespace lornelix.Configuration
+namespace LorneLix.Configuration
 {
 	public class XmlFileSettingsProvider : SettingsProvider
 	{
