@@ -111,7 +111,7 @@ namespace LorneLix.Licence
             return info;
         }
 
-        public static explicit operator LicenceInfo(InstalledSoftwareLicensing_v2.LicenceInfo licenceInfo)
+        public static implicit operator LicenceInfo(InstalledSoftwareLicensing_v2.LicenceInfo licenceInfo)
         {
             var info = new LicenceInfo
                        {

@@ -18,7 +18,7 @@ namespace LorneLix.Licence
             return new InstalledSoftwareLicensing_v2.ProductOptionInfo {Name = productOption.Name, ID = productOption.ID};
         }
 
-        public static explicit operator ProductOption(InstalledSoftwareLicensing_v2.ProductOptionInfo productOption)
+        public static implicit operator ProductOption(InstalledSoftwareLicensing_v2.ProductOptionInfo productOption)
         {
             return new ProductOption { Name = productOption.Name, ID = productOption.ID };
         }

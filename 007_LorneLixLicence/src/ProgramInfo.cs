@@ -19,7 +19,7 @@ namespace LorneLix.Licence
 
         #region Public operators
 
-        public static explicit operator InstalledSoftwareLicensing_v2.ProgramInfo(ProgramInfo programInfo)
+        public static implicit operator InstalledSoftwareLicensing_v2.ProgramInfo(ProgramInfo programInfo)
         {
             return new InstalledSoftwareLicensing_v2.ProgramInfo {Name = programInfo.Name, Version = programInfo.Version};
         }

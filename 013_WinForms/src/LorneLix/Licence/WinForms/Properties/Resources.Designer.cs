@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using System.CodeDom.Compiler;
 using System.Drawing;
 
-namespace lornelix.Licence.Winforms.Properties
+namespace LorneLix.Licence.WinForms.Properties
 {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
