@@ -2,6 +2,7 @@
 using LorneLix.Data.DatabaseAccess.EventArgs;
 using LorneLix.Data.DatabaseAccess.Exceptions;
 using LorneLix.Data.DatabaseAccess.Interfaces;
+using LorneLix.Net.Http;
 using Serilog;
 using Serilog.Filters;
 using System;
@@ -941,7 +942,7 @@ namespace LorneLix.Data.DatabaseAccess
         }
 
 
-        public static (int updatedCount, int insertedCount, int deletedCount) UpdateData(DataTable dataTable, DataOperation existingUpdate)
+        public static (int insertedCount, int updatedCount, int deletedCount) UpdateData(DataTable dataTable, DataOperation existingUpdate)
         {
             lock (TheBigLock)
             {
@@ -966,12 +967,12 @@ namespace LorneLix.Data.DatabaseAccess
             }
         }
 
-        public static (int updatedCount, int insertedCount, int deletedCount) UpdateData(DataTable dataTable, string dataAdapterId)
+        public static (int insertedCount, int updatedCount, int deletedCount) UpdateData(DataTable dataTable, string dataAdapterId)
         {
             return UpdateData(dataTable, dataAdapterId, CancellationToken.None);
         }
 
-        public static (int updatedCount, int insertedCount, int deletedCount) UpdateData(DataTable dataTable, string dataAdapterId, CancellationToken cancellationToken)
+        public static (int insertedCount, int updatedCount, int deletedCount) UpdateData(DataTable dataTable, string dataAdapterId, CancellationToken cancellationToken)
         {
             lock (TheBigLock)
             {
