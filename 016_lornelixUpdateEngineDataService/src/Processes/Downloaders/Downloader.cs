@@ -17,7 +17,7 @@ using System.Threading;
 namespace lornelix.UpdateEngine.DataService.Processes.Downloaders
 {
 
-    public class Downloader : IDownloader
+    public class Downloader : IDownloader, IDataServiceUpdaterProcess
     {
         private readonly Serilog.ILogger _logger = Serilog.Log.ForContext<Downloader>();
 
@@ -87,6 +87,8 @@ namespace lornelix.UpdateEngine.DataService.Processes.Downloaders
         {
             get; set;
         }
+
+        public string ProcessId { get; set; }
 
 
         #region IDownloader Members
@@ -218,7 +220,7 @@ namespace lornelix.UpdateEngine.DataService.Processes.Downloaders
 
 
 
-        public void UpdateDataServiceUrls(IList<(string Url, HashSet<string> FileTypes)> dataServiceUrls)
+        public void UpdateDataServiceUrls(IList<(string Uri, HashSet<string> AltUrls)> dataServiceUrls)
         {
             CheckDisposed();
             State.UpdateDataServiceUrls(dataServiceUrls);

@@ -1,6 +1,6 @@
 using lornelix.UpdateEngine.DataService.DataServiceReference;
 using Serilog;
-using SerilogTimings;
+using SerilogTimings.Extensions;
 using System;
 using System.Collections;
 using System.Collections.Generic;
