@@ -664,13 +664,13 @@ namespace lornelix.UpdateEngine.DataService
 
                         if (nodeToRemoveTime.Add(intervalToRetainNodes) < timeNow)
                         {
-                            // Always removed from the root collection, which holds only top-level
-                            // nodes, even when the match is nested deeper.
+                            // Removed from the collection that holds it: its parent's, or the root for a
+                            // top-level node.
                             nodeToRemove = FindTreeNode(files_TreeView.Nodes, tag);
 
                             if (nodeToRemove != null)
                             {
-                                ThreadSafeRemoveTreeNode(files_TreeView.Nodes, nodeToRemove);
+                                ThreadSafeRemoveTreeNode(nodeToRemove.Parent?.Nodes ?? files_TreeView.Nodes, nodeToRemove);
                             }
                             // Tags are collected and deleted after the loop because removing keys
                             // while enumerating the dictionary throws.

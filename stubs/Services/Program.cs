@@ -1,5 +1,5 @@
 // Stand-in for the vendor's web services: starts StandInServer on 127.0.0.1 with one SoapService per service.
-// Usage: Services.exe --port <port> [--config <folder of DataSet XML files>]
+// Usage: Services.exe --port <port> [--config <folder of DataSet XML files>] [--data <folder of data files and schemas>]
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -18,7 +18,7 @@ namespace StandIn.Services
 
             if (!options.TryGetValue("port", out var portText) || !int.TryParse(portText, out var port))
             {
-                Console.Error.WriteLine("Usage: Services.exe --port <port> [--config <folder of DataSet XML files>]");
+                Console.Error.WriteLine("Usage: Services.exe --port <port> [--config <folder of DataSet XML files>] [--data <folder of data files and schemas>]");
                 return 2;
             }
 
@@ -28,6 +28,10 @@ namespace StandIn.Services
                 if (options.TryGetValue("config", out var configFolder))
                 {
                     server.Add(new ConfigurationService(configFolder));
+                }
+                if (options.TryGetValue("data", out var dataFolder))
+                {
+                    server.Add(new DataService(dataFolder));
                 }
                 server.Start();
 
