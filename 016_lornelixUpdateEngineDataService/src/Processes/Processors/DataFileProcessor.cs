@@ -77,6 +77,9 @@ public class DataFileProcessor : IProcessor
                     {
                         continue;
                     }
+                    // PrepareUpdate holds the adapter and UpdateData then takes TheBigLock, while a read
+                    // takes TheBigLock and then the adapter: taking TheBigLock first keeps that order.
+                    lock (DataAccessManager.TheBigLock)
                     using (var operation = DataAccessManager.PrepareUpdate(table.TableName, cancelProcessingToken))
                     {
                         var (inserted, updated, _) = DataAccessManager.UpdateData(table, operation);
