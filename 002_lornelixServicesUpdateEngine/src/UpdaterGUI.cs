@@ -18,7 +18,7 @@ using LorneLix.Licence;
 using LorneLix.Licence.WinForms;
 using LorneLix.Net.Http;
 using LorneLix.Services.UpdateEngine.Properties;
-using LorneLix.UpdateEngine.DataService;
+using lornelix.UpdateEngine.DataService;
 using Serilog;
 using Exception = System.Exception;
 using Timer = System.Timers.Timer;

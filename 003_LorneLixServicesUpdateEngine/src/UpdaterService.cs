@@ -330,8 +330,6 @@ namespace lornelix.Services.UpdateEngine
 
                 RemotingConfiguration.ApplicationName = LorneLix.Services.UpdateEngine.Properties.Settings.Default.ServiceName;
 
-                RemotingConfiguration.RegisterWellKnownServiceType(typeof(lornelix.UpdateEngine.UpdateEngineController), "UpdateEngineController.rem",
-                    System.Runtime.Remoting.WellKnownObjectMode.Singleton);
                 _UpdateEngine = new UpdateEngineController();
                 Logger.Information("UpdateEngineController Created");
 

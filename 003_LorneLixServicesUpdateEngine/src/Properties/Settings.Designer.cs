@@ -33,5 +33,35 @@ namespace LorneLix.Services.UpdateEngine.Properties {
                 return "ez2updateAustraliaService";
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("www.lornelix.com")]
+        public string Url {
+            get {
+                return ((string)(this["Url"]));
+            }
+        }
+
+        /// <summary>
+        /// The address of the engine that the service publishes over Remoting (SetupRemoting).
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("tcp://localhost:9001/UpdateEngineController.rem")]
+        public string ServiceRemotingLocation {
+            get {
+                return ((string)(this["ServiceRemotingLocation"]));
+            }
+        }
+
+        /// <summary>
+        /// The programs' icon, a blank placeholder embedded in this assembly.
+        /// </summary>
+        public global::System.Drawing.Icon ApplicationIcon {
+            get {
+                return new global::System.Drawing.Icon(typeof(Settings).Assembly.GetManifestResourceStream("LorneLix.Services.UpdateEngine.ApplicationIcon.ico"));
+            }
+        }
     }
 }
