@@ -45,13 +45,14 @@ namespace LorneLix.Tests.Programs
         /// <summary>
         /// Runs a call on this thread while a WinForms timer, ticking inside the modal loops it opens, plays the steps
         /// in order on the newest open modal dialog: a step returns false to be played again at the next tick, true
-        /// when it is done. Returns each dialog seen as "caption: message" (the message of a message box).
+        /// when it is done (a step that opens a dialog is done, and the next step plays on that dialog). Returns each
+        /// dialog seen as "caption: message" (the message of a message box).
         /// </summary>
         public static List<string> Answer(Action call, params Func<Form, bool>[] steps)
         {
             var seen = new List<Form>();
             var shown = new List<string>();
-            var pending = new Queue<Func<Form, bool>>(steps);
+            var next = 0;
             var deadline = DateTime.UtcNow.AddSeconds(60);
             Exception failure = null;
             using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
@@ -70,18 +71,18 @@ namespace LorneLix.Tests.Programs
                     }
                     try
                     {
-                        if (failure != null || pending.Count == 0 || DateTime.UtcNow > deadline)
+                        if (failure != null || next == steps.Length || DateTime.UtcNow > deadline)
                         {
                             form.DialogResult = DialogResult.Abort;
                         }
-                        else if (pending.Peek()(form))
+                        else if (!steps[next++](form))
                         {
-                            pending.Dequeue();
+                            next--;
                         }
                     }
                     catch (Exception ex)
                     {
-                        failure = ex;
+                        failure = failure ?? ex;
                     }
                 };
                 timer.Start();
@@ -91,17 +92,30 @@ namespace LorneLix.Tests.Programs
             {
                 throw new Exception("A dialog step failed", failure);
             }
-            Assert.Empty(pending);
+            Assert.Equal(steps.Length, next);
             return shown;
         }
 
-        public static Func<Form, bool> Press(DialogResult result) => form => { form.DialogResult = result; return true; };
+        /// <summary>
+        /// Answers the next message box.
+        /// </summary>
+        public static Func<Form, bool> Press(DialogResult result) => form =>
+        {
+            if (form.GetType().Name != "MessageBoxForm") return false;
+            form.DialogResult = result;
+            return true;
+        };
 
         public static T Find<T>(Control parent, string name) where T : Control => parent.Controls.Find(name, true).OfType<T>().FirstOrDefault();
 
+        /// <summary>
+        /// Clicks once the timer's tick has ended: Mono ticks no timer again inside its own tick, so a dialog that the
+        /// click opens must get its own loop.
+        /// </summary>
         public static bool Click(Control parent, string button)
         {
-            Find<Button>(parent, button).PerformClick();
+            var target = Find<Button>(parent, button);
+            parent.BeginInvoke((Action)target.PerformClick);
             return true;
         }
 
