@@ -140,6 +140,8 @@ namespace LorneLix.Tests.Programs
         [Fact]
         public void WithoutALicenceToolsAndHelpAnswerWithTheirOwnMessages()
         {
+            // As at the program's start: no data access settings loaded (other tests leave them cleared, not absent).
+            Set(typeof(LorneLix.Data.DatabaseAccess.DataAccessManager), "DataSources", null);
             OnOwnThread(() =>
             {
                 using (var gui = Open())
