@@ -176,6 +176,20 @@ namespace LorneLix.Tests.Programs
                 Assert.Equal(TimeSpan.FromSeconds(256), After(7));
                 Assert.Equal(TimeSpan.FromMinutes(5), After(8));
                 Assert.Equal(TimeSpan.FromMinutes(5), After(5000));
+
+                // A tick whose status read fails (Mono's ServiceController) reschedules the one-shot timer backed off.
+                Set(gui, "_UpdateServiceController", new System.ServiceProcess.ServiceController(Settings.Default.ServiceName));
+                var monitor = new System.Timers.Timer { AutoReset = false };
+                Set(gui, "_serviceStatusMonitor", monitor);
+                gui.CheckStatus();
+                monitor.Stop();
+                Assert.True(Get<int>(gui, "_errorCount") > 0);
+                Assert.Equal(After(Get<int>(gui, "_errorCount")).TotalMilliseconds, monitor.Interval);
+
+                // In application mode the check ends the polling: the timer is not started again.
+                gui.AsApplication = true;
+                gui.CheckStatus();
+                Assert.False(monitor.Enabled);
             }
         }
     }
