@@ -34,6 +34,8 @@ namespace LorneLix.Tests.DataAccess
         {
             Directory.CreateDirectory(Folder);
             DataAccessManager.SuppressSetupDuringLoad = true;
+            // A window left by another test (the programs set it) would own the dialogs here.
+            DataAccessManager.DialogOwner = null;
         }
 
         protected FileInfo SettingsFile => new FileInfo(Path.Combine(Folder, "DataAccessManager.settings.xml"));

@@ -20,11 +20,17 @@ namespace LorneLix.Tests.Licence
             StandInServices.EnsureStarted();
             var program = new ProgramInfo { Name = "LicenceWizardTest", Version = "1.0" };
             Exception error = null;
-            // LicenceRunner blocks in the modal ActivationDialog, so it runs on its own UI thread.
+            // LicenceRunner blocks in the modal ActivationDialog, so it runs on its own UI thread,
+            // inside a program's message loop as in Program.Main: Cancel ends it with Application.Exit.
             var ui = new Thread(() =>
             {
-                try { new LicenceRunner(null, program).Dispose(); }
-                catch (Exception ex) { error = ex; }
+                var main = new Form();
+                main.Shown += (s, e) =>
+                {
+                    try { new LicenceRunner(null, program).Dispose(); }
+                    catch (Exception ex) { error = ex; }
+                };
+                Application.Run(main);
             }) { IsBackground = true };
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();

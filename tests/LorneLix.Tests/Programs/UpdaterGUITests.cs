@@ -63,8 +63,9 @@ namespace LorneLix.Tests.Programs
             {
                 OnOwnThread(() =>
                 {
-                    var gui = Open();
-                    var shown = Answer(() => Menu(gui, "menuItem_Application_Start").PerformClick(),
+                    var gui = new UpdaterGUI((key, value) => { });
+                    System.Collections.Generic.List<string> shown = null;
+                    gui.Shown += (s, e) => shown = Answer(() => Menu(gui, "menuItem_Application_Start").PerformClick(),
                         wizard => Click(wizard, "btnNext"),
                         wizard =>
                         {
@@ -74,6 +75,8 @@ namespace LorneLix.Tests.Programs
                             return Click(wizard, "btnNext");
                         },
                         wizard => Find<Label>(wizard, "lblMessage")?.Text == LicenceService.Refusal && Click(wizard, "btnCancel"));
+                    // As in Program.Main: cancelling the wizard ends the message loop with Application.Exit.
+                    Application.Run(gui);
 
                     Assert.StartsWith("Licence Activation", shown.Single());
                     Assert.False(LicenceRunner.Running);
