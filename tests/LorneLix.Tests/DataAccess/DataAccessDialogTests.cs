@@ -175,7 +175,7 @@ namespace LorneLix.Tests.DataAccess
         {
             WriteSettings("Ok", "good", ("good", Database("good", 2)));
             Database("fresh");
-            Load();
+            Load(DataAccessManagerMode.Updater);
             using (var dialog = new OracleConnStringDialog((OracleDatabase)Oracle, null))
             {
                 dialog.Show();

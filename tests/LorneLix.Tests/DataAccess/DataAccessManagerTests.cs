@@ -64,7 +64,8 @@ namespace LorneLix.Tests.DataAccess
         public void TestWithUpgradeInstallsOrUpgradesAfterAYesAndInstallsNothingWithTheNullInterface()
         {
             WriteSettings("Ok", "good", ("good", Database("good", 2)));
-            Load();
+            // The mode the programs load in: the shipped configuration lets it install.
+            Load(DataAccessManagerMode.Updater);
 
             var fresh = new DatabaseTypeConnString("fresh", Database("fresh"));
             Assert.False(Oracle.TestWithUpgrade(fresh));
@@ -78,6 +79,7 @@ namespace LorneLix.Tests.DataAccess
             Assert.True(Oracle.TestWithUpgrade(fresh));
             Assert.Equal(DatabaseTypeConnStringStatus.Valid, fresh.Status);
             Assert.Equal(2m, Scalar(fresh.ConnectionString, "SELECT MAX(Version) FROM DatabaseVersion"));
+            Assert.Equal(3m, Scalar(fresh.ConnectionString, "SELECT COUNT(*) FROM sqlite_master WHERE name IN ('DatabaseVersion', 'DataItems', 'IX_DataItems_Updated')"));
             Assert.Contains(yes.Messages, m => m.StartsWith("Are sure you want to install the tables for the oracle database"));
             Assert.Contains("Tables Successfully Installed", yes.Messages);
 
