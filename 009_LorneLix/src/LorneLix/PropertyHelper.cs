@@ -65,7 +65,7 @@ namespace LorneLix
         {
             // Recurses while the inner expression is itself a member access and stops at the
             // lambda parameter, so x => x.Order.Customer.Name yields "Order.Customer.Name".
-            if (memberExpression.Expression.NodeType == ExpressionType.MemberAccess)
+            if (memberExpression.Expression?.NodeType == ExpressionType.MemberAccess)
             {
                 return string.Format(CultureInfo.InvariantCulture, "{0}.{1}", GetPropertyNameChain(memberExpression.Expression as MemberExpression), memberExpression.Member.Name);
             }
@@ -100,7 +100,7 @@ namespace LorneLix
 
             // This is the declared type of the accessed object, not its runtime type, so
             // attributes on overrides in subclasses are not seen.
-            var parentType = memberExpression.Expression.Type;
+            var parentType = memberExpression.Expression?.Type ?? memberExpression.Member.DeclaringType;
 
             // Only public members are found by name, and only the first match is examined.
             var members = parentType.GetMember(propertyName);

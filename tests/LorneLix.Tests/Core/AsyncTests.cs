@@ -28,7 +28,10 @@ namespace LorneLix.Tests.Core
                 var cancelled = locks.LockAsync("a", cancel.Token);
                 cancel.Cancel();
                 await Assert.ThrowsAnyAsync<OperationCanceledException>(() => cancelled);
+                waiting = locks.LockAsync("a", CancellationToken.None);
+                Assert.False(waiting.IsCompleted);
             }
+            (await waiting).Dispose();
         }
 
         [Fact]

@@ -77,6 +77,7 @@ namespace LorneLix.Tests.Core
             Assert.Equal(4, dictionary.GetValueOrAdd("b", () => 4));
 
             Assert.Equal("Dictionary<String, List<Int32>>", typeof(Dictionary<string, List<int>>).GetFriendlyName());
+            Assert.Equal("Enumerator<Int32>", typeof(List<int>.Enumerator).GetFriendlyName());
             Assert.Equal("2.5", 2.500m.RemoveTrailingZeros().ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
     }

@@ -16,6 +16,8 @@ namespace LorneLix.Tests.Core
             public DateTimeOffset Placed { get; set; }
             public int Quantity { get; set; }
             public Order Parent { get; set; }
+            [Display(Description = "Most per order")]
+            public static int Limit { get; set; }
         }
 
         [Fact]
@@ -40,6 +42,8 @@ namespace LorneLix.Tests.Core
             Assert.Equal("Parent.Parent.Placed", PropertyHelper.GetPropertyNameChain((Order o) => o.Parent.Parent.Placed));
             Assert.Equal(typeof(int), PropertyHelper.GetPropertyType((Order o) => o.Quantity));
             Assert.Equal("When it was placed", PropertyHelper.GetPropertyDescription((Order o) => o.Placed));
+            Assert.Equal("Limit", PropertyHelper.GetPropertyNameChain((Order o) => Order.Limit));
+            Assert.Equal("Most per order", PropertyHelper.GetPropertyDescription(() => Order.Limit));
             Assert.Throws<ArgumentException>(() => PropertyHelper.GetPropertyName((Order o) => o.Quantity + 1));
         }
 

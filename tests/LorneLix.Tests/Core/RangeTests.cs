@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using LorneLix.Collections;
 using Xunit;
 
@@ -46,6 +49,15 @@ namespace LorneLix.Tests.Core
             Assert.False(dictionary.Get(6).HasValue);
             Assert.Equal((3, 4, "b"), dictionary.GetRange(3).Value);
 
+            var gaps = new ConcurrentRangeKeyedDictionary<int, string>();
+            gaps.SetRange(3, 5, "b");
+            gaps.SetRange(8, 8, "c");
+            gaps.SetRange(12, 14, "c");
+            gaps.SetRange(21, 25, "c");
+            gaps.SetRange(5, 6, "c");
+            gaps.SetRange(13, 16, "a");
+            Assert.Equal(new[] { (3, 4, "b"), (5, 6, "c"), (8, 8, "c"), (12, 12, "c"), (13, 16, "a"), (21, 25, "c") }, gaps.Ranges);
+
             var copy = dictionary.AsReadonly();
             Assert.Equal(dictionary.Ranges, copy.Ranges);
             Assert.Equal("a", copy.Get(8).Value);
@@ -66,6 +78,40 @@ namespace LorneLix.Tests.Core
             var two = builder.Build();
             Assert.IsType<ReadonlyTwoRangeKeyedDictionary<int, string>>(two);
             Assert.Equal(new[] { (1, 2, "y"), (10, 12, "x") }, two.Ranges);
+
+            var pair = new ConcurrentRangeKeyedDictionary<int, string>();
+            pair.SetRange(1, 3, "a");
+            pair.SetRange(7, 9, "a");
+            var pairCopy = pair.AsReadonly();
+            Assert.IsType<ReadonlyTwoRangeKeyedDictionary<int, string>>(pairCopy);
+            Assert.Equal((1, 9), (pairCopy.FirstWithValueOrDefault("a"), pairCopy.LastWithValueOrDefault("a")));
+        }
+
+        [Fact]
+        public void RangeKeyedDictionaryChangesWaitForItsReaders()
+        {
+            var empty = new ConcurrentRangeKeyedDictionary<int, string>();
+            var source = new ConcurrentRangeKeyedDictionary<int, string>();
+            source.SetRange(0, 3, "a");
+            var cuts = new ConcurrentRangeKeyedDictionary<int, string>();
+            cuts.SetRange(0, 1, "x");
+            cuts.SetRange(2, 3, "y");
+            var pieces = source.Intersect(cuts);
+            Assert.Equal(new[] { (0, 1, "a"), (2, 3, "a") }, pieces.Ranges);
+
+            foreach (var (map, write) in new (ConcurrentRangeKeyedDictionary<int, string>, Action)[] { (empty, () => empty.SetRange(1, 3, "a")), (pieces, () => pieces.AsReadonly()) })
+            {
+                var reading = new ManualResetEventSlim();
+                var resume = new ManualResetEventSlim();
+                IEnumerable<int> Keys() { yield return 1; reading.Set(); resume.Wait(); yield return 2; }
+                var reader = Task.Run(() => map.GetMany(Keys(), out _));
+                reading.Wait();
+                var writer = Task.Run(write);
+                var waited = !writer.Wait(200);
+                resume.Set();
+                Task.WaitAll(reader, writer);
+                Assert.True(waited);
+            }
         }
 
         [Fact]

@@ -53,12 +53,20 @@ namespace LorneLix.Collections
         /// </summary>
         public IReadonlyRangeKeyedDictionary<TKey, TData> AsReadonly()
         {
-            Squash();
+            _lock.EnterWriteLock();
+            try
+            {
+                Squash();
 
-            if (_keys.Count == 0) return ReadonlyRangeKeyedDictionary<TKey, TData>.Empty;
-            if (_keys.Count == 2) return new ReadonlySingleRangeKeyedDictionary<TKey, TData>(_keys[0], _keys[1], _data[0]);
-            if (_keys.Count == 4) return new ReadonlyTwoRangeKeyedDictionary<TKey, TData>(_keys[0], _keys[1], _data[0], _keys[2], _keys[3], _data[1]);
-            return new ReadonlyRangeKeyedDictionary<TKey, TData>(_keys.ToArray(), _data.ToArray());
+                if (_keys.Count == 0) return ReadonlyRangeKeyedDictionary<TKey, TData>.Empty;
+                if (_keys.Count == 2) return new ReadonlySingleRangeKeyedDictionary<TKey, TData>(_keys[0], _keys[1], _data[0]);
+                if (_keys.Count == 4) return new ReadonlyTwoRangeKeyedDictionary<TKey, TData>(_keys[0], _keys[1], _data[0], _keys[2], _keys[3], _data[1]);
+                return new ReadonlyRangeKeyedDictionary<TKey, TData>(_keys.ToArray(), _data.ToArray());
+            }
+            finally
+            {
+                _lock.ExitWriteLock();
+            }
         }
         public ConcurrentRangeKeyedDictionary()
             : this(Iterator<TKey>.Default, Comparer<TKey>.Default, EqualityComparer<TData>.Default)
@@ -822,7 +830,15 @@ namespace LorneLix.Collections
                 // With no data, _keys is empty too, and index 0 is a valid lower position.
                 if (_data.Count == 0)
                 {
-                    InsertRange(0, start, end, item);
+                    _lock.EnterWriteLock();
+                    try
+                    {
+                        InsertRange(0, start, end, item);
+                    }
+                    finally
+                    {
+                        _lock.ExitWriteLock();
+                    }
                     return;
                 }
 
@@ -1160,10 +1176,10 @@ namespace LorneLix.Collections
                             }
                             else
                             {
-                                // Case: Start key is a boundary extent, end is combination of the next range.
+                                // Case: Start key is a boundary extent; the next range is trimmed only where end reaches it.
                                 _keys[startIndex] = _iterator.GetPrevious(start);
 
-                                if (endIndex < _keys.Count)
+                                if (endIndex < _keys.Count && endBinarySearchIndex >= 0)
                                 {
                                     _keys[endIndex] = _iterator.GetNext(end);
                                 }

@@ -371,13 +371,13 @@ namespace LorneLix.Collections
         public TKey LastWithValueOrDefault(in TData value)
         {
             var comparer = DataComparer;
-            if (comparer.Equals(value, _data))
-            {
-                return _endKey;
-            }
             if (comparer.Equals(value, _data2))
             {
                 return _endKey2;
+            }
+            if (comparer.Equals(value, _data))
+            {
+                return _endKey;
             }
             return default(TKey);
         }

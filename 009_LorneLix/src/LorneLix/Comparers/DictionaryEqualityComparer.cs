@@ -86,7 +86,6 @@ public class DictionaryEqualityComparer<TKey, TValue> : EqualityComparer<IDictio
         }
 
         var hashCode = new System.HashCode();
-        hashCode.Add(obj.GetType().GetHashCode());
         // Sorting the keys makes the hash independent of enumeration order. Keys must be orderable
         // by Comparer<TKey>.Default.
         foreach (var i in obj.OrderBy(kvp => kvp.Key))

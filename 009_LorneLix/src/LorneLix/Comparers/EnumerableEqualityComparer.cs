@@ -58,7 +58,6 @@ public class EnumerableEqualityComparer<T> : EqualityComparer<IEnumerable<T>>
         }
 
         var hashCode = new HashCode();
-        hashCode.Add(obj.GetType().GetHashCode());
         // This enumerates the whole sequence on every call, so a lazy source is re-run each time
         // it is hashed.
         foreach (var i in obj)

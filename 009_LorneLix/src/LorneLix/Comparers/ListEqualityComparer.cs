@@ -60,7 +60,7 @@ namespace LorneLix.Comparers
         {
             if (obj == null) return 0;
 
-            int hash = obj.GetType().GetHashCode();       
+            int hash = 0;
 
             foreach (T item in obj)
                 hash = hash * b + _itemComparer.GetHashCode(item);

@@ -65,7 +65,7 @@ namespace LorneLix.Comparers
         bool IEqualityComparer.Equals(object x, object y)
         {
             // A non-null argument that is not a T throws InvalidCastException at the cast.
-            return Object.Equals((T)x, (T)y);
+            return _comparer.Equals((T)x, (T)y);
         }
 
         int IEqualityComparer.GetHashCode(object obj)

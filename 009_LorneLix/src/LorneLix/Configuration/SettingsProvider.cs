@@ -72,8 +72,8 @@ namespace LorneLix.Configuration
 
 		protected virtual object ChangeType(Type type, object value)
 		{
-			// Uses the current-culture overload of ConvertFrom.
-			return TypeDescriptor.GetConverter(type).ConvertFrom(value);
+			// Reads with the invariant culture, as the providers write.
+			return TypeDescriptor.GetConverter(type).ConvertFrom(null, CultureInfo.InvariantCulture, value);
 		}
 
 		[SuppressMessage("Microsoft.Design", "CA1004:GenericMethodsShouldProvideTypeParameter")]

@@ -420,7 +420,7 @@ namespace LorneLix.Configuration
 
                 //We don't want to save it to Application Settings if our new value is the same as what it has now.
                 SettingsPropertyValue userValue = userValues.Cast<SettingsPropertyValue>().FirstOrDefault(v => v.Property == property.Key);
-                if (userValue != null && userValue.PropertyValue == property.Value.PropertyValue)
+                if (userValue != null && object.Equals(userValue.PropertyValue, property.Value.PropertyValue))
                 {
                     continue;
                 }

@@ -25,7 +25,7 @@ namespace LorneLix.Extensions
             {
                 var sb = new StringBuilder();
                 // Strips the backtick arity suffix, so "List`1" becomes "List".
-                sb.Append(type.Name.Remove(type.Name.IndexOf('`')));
+                sb.Append(type.Name.Split('`')[0]);
                 sb.Append("<");
                 var args = type.GetGenericArguments();
                 for (int i = 0; i < args.Length; i++)

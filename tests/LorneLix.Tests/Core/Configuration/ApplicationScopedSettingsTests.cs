@@ -28,12 +28,14 @@ namespace LorneLix.Tests.Core.Configuration
         [Fact]
         public void WritableProviderSavesAnApplicationScopedOverrideThatANewProviderReads()
         {
-            var port = new SettingsProperty("Port") { PropertyType = typeof(int), SerializeAs = SettingsSerializeAs.String };
+            var port = new SettingsProperty("Port") { PropertyType = typeof(int), SerializeAs = SettingsSerializeAs.String, DefaultValue = "7" };
             port.Attributes.Add(typeof(ApplicationScopedSettingAttribute), new ApplicationScopedSettingAttribute());
             var updater = new SettingsContext { { "GroupName", "Updater" } };
 
             using (var writer = new WritableApplicationScopedSettingsProvider())
             {
+                writer.SetPropertyValues(updater, new SettingsPropertyValueCollection { new SettingsPropertyValue(port) { PropertyValue = 7 } });
+                Assert.DoesNotContain("Port", File.ReadAllText(_file));
                 writer.SetPropertyValues(updater, new SettingsPropertyValueCollection { new SettingsPropertyValue(port) { PropertyValue = 9002 } });
             }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using LorneLix.Configuration;
 using Xunit;
@@ -39,13 +40,23 @@ namespace LorneLix.Tests.Core.Configuration
         public void DictionaryProviderReadsBackTypedValuesItWrote()
         {
             var provider = new DictionarySettingsProvider();
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                provider.WriteValue("Rate", 1.25m);
+                provider.WriteValue("Started", Started);
+                provider.WriteValue("Rate", 2.5m);
+                provider.WriteValue("Ratio", 1.5);
 
-            provider.WriteValue("Rate", 1.25m);
-            provider.WriteValue("Started", Started);
-            provider.WriteValue("Rate", 2.5m);
-
-            Assert.Equal(2.5m, provider.ReadValue<decimal>("Rate"));
-            Assert.Equal(Started, provider.ReadValue<DateTime>("Started"));
+                Assert.Equal(2.5m, provider.ReadValue<decimal>("Rate"));
+                Assert.Equal(1.5, provider.ReadValue<double>("Ratio"));
+                Assert.Equal(Started, provider.ReadValue<DateTime>("Started"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

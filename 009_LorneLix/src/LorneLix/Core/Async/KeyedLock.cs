@@ -107,9 +107,12 @@ namespace LorneLix.Core.Async
             }
             catch
             {
-                // On cancellation this undoes the count, but it also releases a slot that was
-                // never taken, so the semaphore can end up with one slot more than the limit.
-                releaser.Dispose();
+                // On cancellation this undoes the count only: no slot was taken, so none is
+                // released.
+                lock (Semaphores)
+                {
+                    if (--Semaphores[key].RefCount == 0) Semaphores.Remove(key);
+                }
                 throw;
             }
         }
