@@ -22,11 +22,11 @@ namespace lornelix.Diagnostics {
                 FailInternal(message);
         }
         public static void Assert(bool condition, string message) {
-            if (_tracingEnabled & condition)
+            if (_tracingEnabled & !condition)
                 FailInternal(message);
         }
         public static void Assert(bool condition, string message, string detailedMessage) {
-            if (_tracingEnabled & condition)
+            if (_tracingEnabled & !condition)
                 FailInternal(message, detailedMessage);
         }
 

@@ -217,11 +217,11 @@ namespace lornelix.Diagnostics {
                 if (_sessionInfo.ContainsKey(key)) {
                     if (_sessionInfo[key] != formatted) {
                         _sessionInfo[key] = formatted;
-                        Info(formatted);
+                        Info("{0}", formatted);
                     }
                 } else {
                     _sessionInfo.Add(key, formatted);
-                    Info(formatted);
+                    Info("{0}", formatted);
                 }
             }
         }

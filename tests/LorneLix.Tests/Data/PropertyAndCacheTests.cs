@@ -58,8 +58,12 @@ namespace LorneLix.Tests.Data
             cache.PurgeUnused(Noon);
             Assert.True(cache.TryGet(1, out _));
 
-            cache.PurgeKeys(new[] { 1, 5 }, "is stale");
+            Assert.True(cache.TryAdd(4, "four", true));
+            cache.PurgeKeys(new[] { 1, 4, 5 }, "is stale");
             Assert.Equal(new[] { 3 }, cache.Keys);
+            Assert.True(cache.TryAdd(4, "four"));
+            cache.PurgeUnused(Noon);
+            Assert.Equal(new[] { 3, 4 }, cache.Keys.OrderBy(k => k));
             cache.PurgeAll();
             Assert.Empty(cache.Values);
         }

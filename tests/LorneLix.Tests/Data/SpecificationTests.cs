@@ -84,7 +84,12 @@ namespace LorneLix.Tests.Data
             Assert.Equal("(a OR b) AND NOT c", second.Expression);
             Assert.Equal(new[] { "abc", "abz", "xyz" }, Matches(grouped));
 
+            var named = new Dictionary<string, ISpecification<string>> { { "alpha", Terms()["a"] }, { "notes", Terms()["c"] } };
+            Assert.Equal(new[] { "Alto" }, Matches(SpecificationBuilder.Build("(alpha) AND notes", named)));
+            Assert.Equal(new[] { "abc", "abz", "xyz", "zed" }, Matches(SpecificationBuilder.Build("NOT notes", named)));
+
             Assert.Equal("a OR c", SpecificationBuilder.RemoveTermFromExpresssion("a OR b OR c", "b"));
+            Assert.Equal("price", SpecificationBuilder.RemoveTermFromExpresssion("price OR rice", "rice"));
             Assert.Equal("a OR b", SpecificationBuilder.AddTermToExpresssion("a", "b"));
         }
 

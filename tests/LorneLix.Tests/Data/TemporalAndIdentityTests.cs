@@ -56,15 +56,19 @@ namespace LorneLix.Tests.Data
                          ranges.WhereStartAndEndEncompassPartitioned(Day(2, 10), r => r.Data).OrderBy(r => r.Data));
 
             var items = new[] { Day(1, 20), Day(2, 10), Day(1, 3), Day(5, 1) };
-            var map = new[] { february, january }.Map(items, d => d);
+            var midJanuary = new DataDateRange<string>("mid", Day(1, 15), Day(3, 1));
+            var map = new[] { february, january, midJanuary }.Map(items, d => d);
             Assert.Equal(new[] { Day(1, 3), Day(1, 20) }, map[january]);
             Assert.Equal(new[] { Day(2, 10) }, map[february]);
-            Assert.Equal(2, map.Count);
+            Assert.Equal(new[] { Day(1, 20), Day(2, 10) }, map[midJanuary]);
+            Assert.Equal(3, map.Count);
 
             var at = new DateTimeOffset(2020, 1, 1, 10, 7, 0, TimeSpan.Zero);
             Assert.Equal(at.AddMinutes(3), at.RoundUpToNearest5Minute());
             Assert.Equal(at.AddMinutes(23), at.RoundUpToNearest30Minute());
-            Assert.Equal(new[] { at, at.AddHours(1), at.AddHours(2) }, at.Range(TimeSpan.FromHours(1), at.AddHours(2.5)));
+            var range = at.Range(TimeSpan.FromHours(1), at.AddHours(2.5));
+            Assert.Equal(new[] { at, at.AddHours(1), at.AddHours(2) }, range);
+            Assert.All(range.Zip(range, (a, b) => b - a), gap => Assert.Equal(TimeSpan.Zero, gap));
         }
 
         [Fact]
@@ -80,6 +84,8 @@ namespace LorneLix.Tests.Data
             Assert.Equal(new UnitSlot(1, slot).GetHashCode(), new UnitSlot(1, slot).GetHashCode());
             Assert.NotEqual(new UnitSlot(1, slot), new UnitSlot(1, slot.Next()));
             Assert.NotEqual(new UnitSlot(1, slot), new UnitSlot(2, slot));
+            Assert.True(new UnitSlot(1, slot).Equals((IIdentity<int>)new UnitSlot(1, slot)));
+            Assert.False(new UnitSlot(1, slot).Equals((IIdentity<int>)new UnitSlot(1, slot.Next())));
 
             var south = new Region("SA1", "South Australia", new[] { "SA", "South" });
             var regions = new List<Region> { new Region("VIC1", "Victoria"), south, new Region("NSW1", "New South Wales", new[] { "NSW" }) };

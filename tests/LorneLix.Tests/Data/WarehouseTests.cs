@@ -20,6 +20,8 @@ namespace LorneLix.Tests.Data
                 var listener = new Listener();
                 warehouse.Saved += listener.OnSaved;
                 warehouse.Deleted += listener.OnDeleted;
+                var loadedOnSave = new List<bool>();
+                warehouse.Saved += (s, e) => loadedOnSave.Add(warehouse.LoadById(e.Item.Id, out _));
                 var profile = new Profile { Id = Guid.NewGuid(), Name = "North/Main", Limit = 12.5m };
 
                 Assert.True(warehouse.Save(profile));
@@ -33,6 +35,8 @@ namespace LorneLix.Tests.Data
                 var other = new Profile { Id = Guid.NewGuid(), Name = "Other" };
                 Assert.True(warehouse.Save(other));
                 Assert.Equal(2, Directory.GetFiles(folder).Length);
+                Assert.Equal(new[] { true, true, true }, loadedOnSave);
+                File.WriteAllText(Path.Combine(folder, "readme__notes.xml"), "");
                 Assert.True(warehouse.LoadAll(out var all));
                 Assert.Equal(new[] { "Other", "Renamed" }, all.Select(p => p.Name).OrderBy(n => n));
 

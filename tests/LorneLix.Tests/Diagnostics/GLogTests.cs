@@ -47,11 +47,41 @@ namespace LorneLix.Tests.Diagnostics
             GLog.SetSessionInfo("user", "User {0}", "first");
             GLog.SetSessionInfo("user", "User {0}", "first");
             GLog.SetSessionInfo("user", "User {0}", "second");
+            GLog.SetSessionInfo("folder", "Folder {0}", "{data}");
 
             var text = Written();
             Assert.Equal(1, text.Split(new[] { "User first" }, StringSplitOptions.None).Length - 1);
             Assert.Contains("User second", text);
-            Assert.Equal(new[] { "User second" }, GLog.SessionInfo);
+            Assert.Contains("Folder {data}", text);
+            Assert.Equal(new[] { "User second", "Folder {data}" }, GLog.SessionInfo);
+        }
+
+        [Fact]
+        public void DevelopmentAssertFailsOnlyWhenItsConditionIsFalse()
+        {
+            var failures = new StringWriter();
+            var listeners = new TraceListener[Trace.Listeners.Count];
+            Trace.Listeners.CopyTo(listeners, 0);
+            Trace.Listeners.Clear();
+            Trace.Listeners.Add(new TextWriterTraceListener(failures));
+            Development.TracingEnabled = true;
+            try
+            {
+                Development.Assert(true, "held");
+                Development.Assert(true, "held", "detail");
+                Development.Assert(false, "first");
+                Development.Assert(false, "second", "detail");
+            }
+            finally
+            {
+                Development.TracingEnabled = false;
+                Trace.Listeners.Clear();
+                Trace.Listeners.AddRange(listeners);
+            }
+
+            Assert.DoesNotContain("held", failures.ToString());
+            Assert.Contains("first", failures.ToString());
+            Assert.Contains("second", failures.ToString());
         }
 
         [Fact]

@@ -85,12 +85,11 @@ namespace LorneLix.Data
             var orderedDates = dates.OrderBy(d => d);
             var orderedItems = items.OrderBy(extractDateFunction).ToArray();
 
-            var index = 0;
+            var first = 0;
             foreach (var date in orderedDates)
             {
-               // The item index only ever moves forward. When ranges overlap, an item already
-               // given to an earlier range is never offered to a later one. For example, with
-               // ranges [0,10) and [5,15), an item at 7 maps only to [0,10).
+               // Each range starts at the first item not yet dropped, so overlapping ranges share items.
+               var index = first;
                while(index < orderedItems.Length)
                 {
                     var item = orderedItems[index];
@@ -112,7 +111,7 @@ namespace LorneLix.Data
                     {
                         // The item lies before this range's Start. Later ranges start no earlier
                         // in this order, so the item is dropped for good.
-                        index++;
+                        first = ++index;
                         continue;
                     }
                 }

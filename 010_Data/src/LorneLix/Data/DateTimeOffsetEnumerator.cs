@@ -11,11 +11,6 @@ namespace LorneLix.Data
     {
         private readonly TimeSpan _Period;
         private readonly DateTimeOffset _Start;
-        /// <summary>
-        /// The current value is kept in a field shared by every enumerator. Two enumerations
-        /// running at the same time overwrite each other's position.
-        /// </summary>
-        private DateTimeOffset _Current;
 
         public DateTimeOffsetEnumerator(DateTimeOffset start, TimeSpan period)
         {
@@ -25,7 +20,7 @@ namespace LorneLix.Data
 
         public IEnumerator<DateTimeOffset> GetEnumerator()
         {
-            _Current = _Start;
+            var _Current = _Start;
             yield return _Current;
             while (true)
             {

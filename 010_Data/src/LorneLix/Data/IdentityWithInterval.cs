@@ -64,6 +64,11 @@ namespace LorneLix.Data
             return true;
         }
 
+        public override bool Equals(Identity<T> other)
+        {
+            return this.Equals(other as IdentityWithInterval<T, TInterval>);
+        }
+
         public override string ToString()
         {
             return String.Format("ID: {0}. Interval: {1}.", this.Id, this.Interval);

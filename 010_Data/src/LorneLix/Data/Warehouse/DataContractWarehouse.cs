@@ -128,12 +128,10 @@ namespace LorneLix.Data.Warehouse
                 {
                     var serializer = CreateSerailizer();
                     serializer.WriteObject(xmlWriter, item);
-
-                    // Saved is raised inside the using block, before the writer is flushed and
-                    // closed, so handlers run while the file is still open.
-                    RaiseEvent(_saved, item);
-                    return true;
                 }
+
+                RaiseEvent(_saved, item);
+                return true;
             }
             catch (Exception x)
             {

@@ -141,10 +141,12 @@ namespace LorneLix.Data.Warehouse
                 var fileName = Path.GetFileNameWithoutExtension(f);
                 //Extract the guid
                 var indexOfSeparator = fileName.IndexOf(FILENAME_SEPARATOR);
-                // The search pattern guarantees the separator is present. Guid.Parse throws on a
-                // file whose prefix is not a Guid, which aborts the whole listing.
-                var guid = Guid.Parse(fileName.Substring(0, indexOfSeparator));
-                results.Add(guid);
+                // The search pattern guarantees the separator is present. A file whose prefix is
+                // not a Guid is skipped.
+                if (Guid.TryParse(fileName.Substring(0, indexOfSeparator), out var guid))
+                {
+                    results.Add(guid);
+                }
             }
 
             return results;

@@ -165,6 +165,7 @@ namespace LorneLix.Data.Caching.Implementation
         if (InternalCache.ContainsKey(key))
         {
           InternalCache.Remove(key);
+          KeysToPurgeNextPurgeUnused.Remove(key);
           // Hook runs under the cache lock, once per removed key.
           AdditionalPurgeKeyActions(key);
           purged.Add(key);

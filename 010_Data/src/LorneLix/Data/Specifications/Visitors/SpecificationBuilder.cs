@@ -25,18 +25,13 @@ namespace LorneLix.Data.Specifications.Visitors
         /// becomes "(a OR b)".
         /// </summary>
         static readonly Regex _ContainsRedundantBrackets = new Regex(@"\({2}([^\(\)]+?)\){2}", RegexOptions.Compiled);
-        /// <summary>
-        /// The part in square brackets is a character class, not a list of words. It only rejects
-        /// the characters in N, O, T, A, D, R, the pipe and space, so removal depends on the last
-        /// letters of the bracketed text.
-        /// </summary>
-        static readonly Regex _ContainsBracketsAroundLeafTerm = new Regex(@"\(([^\(\s]+?[^ NOT | AND | OR ]+?)\)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+        static readonly Regex _ContainsBracketsAroundLeafTerm = new Regex(@"\(([^\(\s]+?)\)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         /// <summary>
         /// Only matches NOT applied to a bare key, with no brackets or spaces. The lookahead skips
         /// a NOT that comes straight before another NOT, so the inner one is lifted first.
         /// </summary>
-        static readonly Regex NOTexpressionRegex = new Regex(@"NOT (?!NOT)(?<Specification>[^\(\)\s]+)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+        static readonly Regex NOTexpressionRegex = new Regex(@"NOT (?!NOT )(?<Specification>[^\(\)\s]+)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
         /// <summary>
         /// Both operands must be bare keys. The right operand cannot start with NOT, so negations
         /// are lifted before conjunctions can use them.
@@ -393,7 +388,7 @@ namespace LorneLix.Data.Specifications.Visitors
             // The alternatives are tried left to right, so a NOT prefix and a connective next to
             // it are removed together with the term. The lookarounds stop "a" from matching inside
             // "ab".
-            var expressionRegex = string.Format(@"not {0}(?=[)\s]|$) or |not {0}(?=[)\s]|$) and |not {0}(?=[)\s]|$)| or {0}(?=[)\s]|$)|(?<=[(\s]|^){0} or | and {0}(?=[)\s]|$)|(?<=[(\s]|^){0} and |{0}(?=[)\s]|$)", term);
+            var expressionRegex = string.Format(@"not {0}(?=[)\s]|$) or |not {0}(?=[)\s]|$) and |not {0}(?=[)\s]|$)| or {0}(?=[)\s]|$)|(?<=[(\s]|^){0} or | and {0}(?=[)\s]|$)|(?<=[(\s]|^){0} and |(?<=[(\s]|^){0}(?=[)\s]|$)", term);
             var replaceRegex = new Regex(expressionRegex, RegexOptions.Compiled | RegexOptions.IgnoreCase);
             returnValue = replaceRegex.Replace(returnValue, "");
 
