@@ -47,15 +47,16 @@ namespace LorneLix.Net.Http
         private struct WINHTTP_PROXY_INFO
         {
             public /*WINHTTP_ACCESS_TYPE*/uint dwAccessType;
-            [MarshalAs(UnmanagedType.LPWStr)]
-            public string proxy;
-            [MarshalAs(UnmanagedType.LPWStr)]
-            public string proxyBypass;
+            public IntPtr proxy;
+            public IntPtr proxyBypass;
         }
 
         [DllImport("winhttp.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern bool WinHttpGetProxyForUrl(IntPtr hSession, string lpcwszUrl,
             ref WINHTTP_AUTOPROXY_OPTIONS pAutoProxyOptions, ref WINHTTP_PROXY_INFO pProxyInfo);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern IntPtr GlobalFree(IntPtr hMem);
 
         /// <summary>
         /// Returns the proxy string from the script, or an empty string when the session cannot be
@@ -87,7 +88,10 @@ namespace LorneLix.Net.Http
 				    // answers with a direct connection.
 				    if (WinHttpGetProxyForUrl(hInternet, url.ToString(), ref autoProxyOptions, ref proxyInfo))
 				    {
-					    return proxyInfo.proxy;
+					    string proxy = Marshal.PtrToStringUni(proxyInfo.proxy);
+					    if (proxyInfo.proxy != IntPtr.Zero) GlobalFree(proxyInfo.proxy);
+					    if (proxyInfo.proxyBypass != IntPtr.Zero) GlobalFree(proxyInfo.proxyBypass);
+					    return proxy;
 				    }
                     // Read the error right after the failed call, before anything else can
                     // overwrite the thread's last error.
