@@ -104,7 +104,7 @@ namespace LorneLix.Net.Http
                     using (var stream = new MemoryStream())
                     {
                         //copy the document to the stream
-                        var data = Encoding.ASCII.GetBytes(settingsString);
+                        var data = Encoding.UTF8.GetBytes(settingsString);
                         stream.Write(data, 0, data.Length);
                         stream.Position = 0;
 
@@ -142,7 +142,7 @@ namespace LorneLix.Net.Http
                 {
                     var formatter = new SoapFormatter { AssemblyFormat = FormatterAssemblyStyle.Simple };
                     formatter.Serialize(stream, Settings);
-                    return Encoding.ASCII.GetString(stream.ToArray());
+                    return Encoding.UTF8.GetString(stream.ToArray());
                 }
             }
             catch (Exception ex)
