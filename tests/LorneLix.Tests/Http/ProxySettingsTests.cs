@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Soap;
+using System.Text;
 using LorneLix.Net.Http;
 using lornelix.Net.Http;
 using Xunit;
@@ -101,6 +104,11 @@ namespace LorneLix.Tests.Http
 
             Assert.False(HttpEngine.Settings.UseSystemSettings);
             Assert.Null(WebRequest.DefaultWebProxy);
+
+            // SOAP text naming a type other than the settings' own is refused before that object is built.
+            var other = new MemoryStream();
+            new SoapFormatter().Serialize(other, new System.Collections.Specialized.StringCollection());
+            Assert.Throws<SerializationException>(() => HttpEngine.DeserializeSettings(Encoding.UTF8.GetString(other.ToArray())));
         }
 
         [Fact]

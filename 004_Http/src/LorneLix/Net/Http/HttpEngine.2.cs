@@ -7,6 +7,7 @@ using Serilog;
 using System.Web.Services.Protocols;
 using System.Reflection;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters;
 using System.Runtime.Serialization.Formatters.Soap;
 using System.Text;
@@ -109,7 +110,7 @@ namespace LorneLix.Net.Http
                         stream.Position = 0;
 
                         // Deserialise into a HttpEngineSettings object.
-                        var formatter = new SoapFormatter { AssemblyFormat = FormatterAssemblyStyle.Simple };
+                        var formatter = new SoapFormatter { AssemblyFormat = FormatterAssemblyStyle.Simple, Binder = new SettingsBinder() };
                         _logger.Debug("Deserializing HttpEngineSettings");
                         var logSettings = (HttpEngineSettings)(formatter.Deserialize(stream));
                         _logger.Debug("Deserialised HttpEngineSettings");
@@ -608,6 +609,27 @@ namespace LorneLix.Net.Http
             request.Proxy = WebRequest.DefaultWebProxy;
             return request;
         }
+
+		// limits the types that may be built when reading stored settings
+		private sealed class SettingsBinder : SerializationBinder
+		{
+			private static readonly Type[] allowedTypes = { typeof(string), typeof(string[]), typeof(Uri), typeof(WebProxy),
+				typeof(System.Collections.ArrayList), typeof(NetworkCredential), typeof(DateTime), typeof(TimeSpan), typeof(decimal) };
+
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				foreach (Type allowed in allowedTypes)
+					if (allowed.FullName == typeName)
+						return allowed;
+				Type own = typeof(HttpEngineSettings).Assembly.GetType(typeName);
+				if (own != null)
+					return own;
+				Type core = typeof(object).Assembly.GetType(typeName);
+				if (core != null && (core.IsPrimitive || core.IsEnum))
+					return core;
+				throw new SerializationException("Type not permitted in settings: " + typeName);
+			}
+		}
 	    #endregion
 
 		#region Proxy Config File methods

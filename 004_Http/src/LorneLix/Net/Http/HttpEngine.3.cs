@@ -8,6 +8,7 @@ using System.Diagnostics;
 using System.Xml;
 using System.Reflection;
 using System.Web.Services.Protocols;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Soap;
 using lornelix.Diagnostics;
 
@@ -94,6 +95,7 @@ namespace lornelix.Net.Http
 
                   formatter = new SoapFormatter();
                   formatter.AssemblyFormat=System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
+                  formatter.Binder = new SettingsBinder();
                   GLog.Verbose("Deserializing HttpEngineSettings");
                   HttpEngineSettings tempSet = ((HttpEngineSettings)formatter.Deserialize(stream));
                   GLog.Verbose("Deserialised HttpEngineSettings");
@@ -632,6 +634,27 @@ namespace lornelix.Net.Http
 		   return xml;
 	   }
 	   private const string HTTP_SETTINGS_STRING = "HttpSettings";
+
+	   // limits the types that may be built when reading stored settings
+	   private sealed class SettingsBinder : SerializationBinder
+	   {
+		   private static readonly Type[] allowedTypes = { typeof(string), typeof(string[]), typeof(Uri), typeof(WebProxy),
+			   typeof(System.Collections.ArrayList), typeof(NetworkCredential), typeof(DateTime), typeof(TimeSpan), typeof(decimal) };
+
+		   public override Type BindToType(string assemblyName, string typeName)
+		   {
+			   foreach (Type allowed in allowedTypes)
+				   if (allowed.FullName == typeName)
+					   return allowed;
+			   Type own = typeof(HttpEngineSettings).Assembly.GetType(typeName);
+			   if (own != null)
+				   return own;
+			   Type core = typeof(object).Assembly.GetType(typeName);
+			   if (core != null && (core.IsPrimitive || core.IsEnum))
+				   return core;
+			   throw new SerializationException("Type not permitted in settings: " + typeName);
+		   }
+	   }
       #endregion
 
       #region Obsolete Code

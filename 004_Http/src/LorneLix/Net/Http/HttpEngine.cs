@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Net;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters;
 using System.Runtime.Serialization.Formatters.Soap;
 using System.Text;
@@ -92,6 +93,7 @@ namespace LorneLix.Net.Http
 
                         SoapFormatter formatter = new SoapFormatter();
                         formatter.AssemblyFormat = FormatterAssemblyStyle.Simple;
+                        formatter.Binder = new SettingsBinder();
                         logger.Debug("Deserializing HttpEngineSettings");
                         HttpEngineSettings httpSettings = (HttpEngineSettings)formatter.Deserialize(objStream);
                         logger.Debug("Deserialised HttpEngineSettings");
@@ -649,6 +651,27 @@ namespace LorneLix.Net.Http
                 Directory.CreateDirectory(directory);
             }
             document.Save(file);
+        }
+
+        // limits the types that may be built when reading stored settings
+        private sealed class SettingsBinder : SerializationBinder
+        {
+            private static readonly Type[] allowedTypes = { typeof(string), typeof(string[]), typeof(Uri), typeof(WebProxy),
+                typeof(System.Collections.ArrayList), typeof(NetworkCredential), typeof(DateTime), typeof(TimeSpan), typeof(decimal) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                foreach (Type allowed in allowedTypes)
+                    if (allowed.FullName == typeName)
+                        return allowed;
+                Type own = typeof(HttpEngineSettings).Assembly.GetType(typeName);
+                if (own != null)
+                    return own;
+                Type core = typeof(object).Assembly.GetType(typeName);
+                if (core != null && (core.IsPrimitive || core.IsEnum))
+                    return core;
+                throw new SerializationException("Type not permitted in settings: " + typeName);
+            }
         }
 
         private static XmlDocument LoadConfigFile(string file)
