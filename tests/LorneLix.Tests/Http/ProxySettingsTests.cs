@@ -66,6 +66,15 @@ namespace LorneLix.Tests.Http
             var credentials = Assert.IsType<NetworkCredential>(proxy.Credentials);
             Assert.Equal(new[] { "user", "pass", "dom" }, new[] { credentials.UserName, credentials.Password, credentials.Domain });
 
+            // Credentials outside ASCII come back unchanged.
+            Assert.Equal(1, SaveAndLoad(new HttpEngineSettings
+            {
+                UseSystemSettings = false, UseCustomProxy = true, CustomProxy = custom,
+                UseSpecifiedCredentials = true, Credentials = new NetworkCredential("J\u00fcrgen", "p\u00e4ss")
+            }));
+            credentials = (NetworkCredential)WebRequest.DefaultWebProxy.Credentials;
+            Assert.Equal(new[] { "J\u00fcrgen", "p\u00e4ss" }, new[] { credentials.UserName, credentials.Password });
+
             // Custom proxy without credentials uses the default ones.
             Assert.Equal(1, SaveAndLoad(new HttpEngineSettings { UseSystemSettings = false, UseCustomProxy = true, CustomProxy = custom }));
             Assert.Same(CredentialCache.DefaultCredentials, WebRequest.DefaultWebProxy.Credentials);

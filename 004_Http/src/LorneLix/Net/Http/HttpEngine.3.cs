@@ -89,7 +89,7 @@ namespace lornelix.Net.Http
             {
                using (MemoryStream stream = new MemoryStream())
                {
-                  byte[] inbuffer = System.Text.Encoding.ASCII.GetBytes(settingsString);
+                  byte[] inbuffer = System.Text.Encoding.UTF8.GetBytes(settingsString);
                   stream.Write(inbuffer, 0, inbuffer.Length);
                   stream.Position = 0;
 
@@ -128,7 +128,7 @@ namespace lornelix.Net.Http
                formatter = new SoapFormatter();
                formatter.AssemblyFormat=System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
                formatter.Serialize(stream, Settings);
-               return System.Text.Encoding.ASCII.GetString(stream.ToArray());
+               return System.Text.Encoding.UTF8.GetString(stream.ToArray());
             }
          }
          catch (Exception ex)

@@ -87,7 +87,7 @@ namespace LorneLix.Net.Http
                 {
                     using (MemoryStream objStream = new MemoryStream())
                     {
-                        var str = Encoding.ASCII.GetBytes(fixedSettingsString);
+                        var str = Encoding.UTF8.GetBytes(fixedSettingsString);
                         objStream.Write(str, 0, str.Length);
                         objStream.Position = 0;
 
@@ -124,7 +124,7 @@ namespace LorneLix.Net.Http
                     SoapFormatter formatter = new SoapFormatter();
                     formatter.AssemblyFormat = FormatterAssemblyStyle.Simple;
                     formatter.Serialize(objStream, Settings);
-                    return Encoding.ASCII.GetString(objStream.ToArray());
+                    return Encoding.UTF8.GetString(objStream.ToArray());
                 }
 
             }
