@@ -50,6 +50,12 @@ namespace LorneLix.Tests.Http
                 {
                     Assert.Equal("", ErrorOn(form, "address_TextBox"));
                     Assert.Equal("Port must be between 0 and 65535.", ErrorOn(form, "port_TextBox"));
+                    EnterProxy(form, "proxy.example", "\uFF13\uFF11\uFF12\uFF18");
+                },
+                form =>
+                {
+                    // Digits other than 0-9 (here full-width ones) are no port number.
+                    Assert.Equal("Port must be a number.", ErrorOn(form, "port_TextBox"));
                     Find<CheckBox>(form, "checkBox_SpecifyCredentials").Checked = true;
                     Find<TextBox>(form, "userName_TextBox").Text = "proxyuser";
                     Find<TextBox>(form, "password_TextBox").Text = "secret";

@@ -475,7 +475,7 @@ public class ProxySettingsUserControl : UserControl
         var hostPortSubString = port_TextBox.Text.Trim();
         foreach (var c in hostPortSubString)
         {
-            if (!Char.IsNumber(c))
+            if (c < '0' || c > '9')
             {
                 proxySettings_ErrorProvider.SetError(port_TextBox, "Port must be a number.");
                 valid = false;
