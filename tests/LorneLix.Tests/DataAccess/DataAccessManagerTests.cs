@@ -53,6 +53,10 @@ namespace LorneLix.Tests.DataAccess
             saved = new DataAccessManagerSettings();
             saved.ReadXml(SettingsFile.FullName);
             Assert.Single(saved.ConnectionStrings);
+            // With no string made active, Single mode removes none of them.
+            WriteSettings("Ok", null, ("broken", missing), ("good", good));
+            Load(Mode.Single);
+            Assert.Equal(2, Oracle.ConnectionStrings.Count);
 
             // Without a settings file the source is unconfigured, and a load that may not show setup says so.
             SettingsFile.Delete();

@@ -92,9 +92,10 @@ namespace lornelix.Data.DatabaseAccess {
 			get { return _ProductImage; }
 			set {
 				_ProductImage = value;
-				// The setter also loads the logo through Interface, so it relies on Interface
-				// being non-null.
-				Interface.LoadLogoFromFile(_ProductImage);
+				// The setter also loads the logo through Interface when Interface is non-null.
+				DataAccessManagerInterface damInterface = Interface;
+				if (damInterface != null)
+					damInterface.LoadLogoFromFile(_ProductImage);
 			}
 		}
 		/// <summary>
@@ -603,7 +604,7 @@ namespace lornelix.Data.DatabaseAccess {
 									var toRemove = new ArrayList();
 
 									foreach (DatabaseTypeConnString connString in databaseType.ConnectionStrings) {
-										if (connString.Status != DatabaseTypeConnStringStatus.Active)
+										if (connString.Status != DatabaseTypeConnStringStatus.Active && connString.Status != DatabaseTypeConnStringStatus.Valid)
 											toRemove.Add(connString);
 									}
 
@@ -878,10 +879,11 @@ namespace lornelix.Data.DatabaseAccess {
 					throw;
 				}
 				catch (Exception anyEx) {
-					// Logging reads the active connection string. If the active type or string is
-					// missing, the logging itself throws from inside the catch.
+					// Logging reads the active connection string, or null if the active type or
+					// string is missing.
+					DatabaseType activeType = dataSource.ActiveDatabaseType;
 					GLog.Error(anyEx, "Error attempting to read DataAdapter with ID [{0}] from Connection [{1}].", dataAdapterId,
-					dataSource.ActiveDatabaseType.ActiveConnString.GetSafeConnectionString());
+					(activeType != null && activeType.ActiveConnString != null) ? activeType.ActiveConnString.GetSafeConnectionString() : null);
 				}
 			}
 		}
@@ -955,8 +957,9 @@ namespace lornelix.Data.DatabaseAccess {
 					throw;
 				}
 				catch (Exception anyEx) {
+					DatabaseType activeType = dataSource.ActiveDatabaseType;
 					GLog.Error(anyEx, "Error attempting to read DataAdapter with ID [{0}] from Connection [{1}].", dataAdapterId,
-					dataSource.ActiveDatabaseType.ActiveConnString.GetSafeConnectionString());
+					(activeType != null && activeType.ActiveConnString != null) ? activeType.ActiveConnString.GetSafeConnectionString() : null);
 
 					// When rethrowing, the original exception is wrapped with the adapter ID in
 					// the message, so callers see a plain Exception with it as InnerException.
@@ -1087,7 +1090,8 @@ namespace lornelix.Data.DatabaseAccess {
 					dataSource.ActiveDatabaseType.DeleteData(dataAdapterId, parameters);
 				}
 				catch (Exception anyEx) {
-					GLog.Info(anyEx, "Error while deleting {0} from {1}", dataAdapterId, dataSource.ActiveDatabaseType.ActiveConnString.GetSafeConnectionString());
+					DatabaseType activeType = dataSource.ActiveDatabaseType;
+					GLog.Info(anyEx, "Error while deleting {0} from {1}", dataAdapterId, (activeType != null && activeType.ActiveConnString != null) ? activeType.ActiveConnString.GetSafeConnectionString() : null);
 				}
 			}
 		}

@@ -73,9 +73,8 @@ namespace LorneLix.Data.DatabaseAccess
             {
                 _ProductImage = value;
                 // The logo load goes through Interface, which is null when UseWebDatabase is true,
-                // so setting ProductImage in that mode throws after the field has already been
-                // assigned.
-                Interface.LoadLogoFromFile(_ProductImage);
+                // so in that mode only the field is assigned.
+                Interface?.LoadLogoFromFile(_ProductImage);
             }
         }
 
@@ -495,12 +494,11 @@ namespace LorneLix.Data.DatabaseAccess
                                 string activeConnectionStringID = dbSettingsRow.IsActiveConnectionStringIDNull() ? null : dbSettingsRow.ActiveConnectionStringID;
                                 TryToLoadActiveConnectionString(dbType, activeConnectionStringID);
                                 // In Single mode, only the active string is kept. If no string
-                                // became active, every string has a non-Active status and all of
-                                // them are removed.
+                                // became active, none is removed.
                                 if (Mode == Mode.Single)
                                 {
                                     //If this is not the active connection string, just delete it.
-                                    if (dbType.ConnectionStrings.Count > 1)
+                                    if (dbType.ConnectionStrings.Count > 1 && dbType.ActiveConnString != null)
                                     {
                                         // Removal goes through a separate list because removing
                                         // inside the foreach over ConnectionStrings would
