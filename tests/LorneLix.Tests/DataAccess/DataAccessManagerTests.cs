@@ -93,6 +93,12 @@ namespace LorneLix.Tests.DataAccess
             Assert.Contains("Database Successfully upgraded", yes.Messages);
             Assert.Equal(2m, Scalar(old.ConnectionString, "SELECT MAX(Version) FROM DatabaseVersion"));
             Assert.Equal(1m, Scalar(old.ConnectionString, "SELECT COUNT(*) FROM DatabaseVersion"));
+
+            // An install that fails part way leaves nothing behind.
+            var taken = new DatabaseTypeConnString("taken", Database("taken"));
+            Scalar(taken.ConnectionString, "CREATE TABLE DataItems (Id VARCHAR2(200))");
+            Assert.False(Oracle.TestWithUpgrade(taken));
+            Assert.Equal(0m, Scalar(taken.ConnectionString, "SELECT COUNT(*) FROM sqlite_master WHERE name = 'DatabaseVersion'"));
         }
 
         [Fact]
@@ -184,6 +190,12 @@ namespace LorneLix.Tests.DataAccess
             DataAccessManager.ReadData("DataItems", new DataTable());
             Assert.Equal(TimeSpan.FromMinutes(20), failed.FailoverDelay);
             Assert.Equal("newer", Oracle.ActiveConnString.ID);
+
+            // A delete goes to the active database, not to the one the last read used.
+            Oracle.SetActiveConnString(Oracle.GetConnStringByID("older"));
+            DataAccessManager.DeleteData("DataItems", new System.Collections.Generic.Dictionary<string, object> { { "Id", "x" } });
+            Assert.Equal(0m, Scalar(older, "SELECT COUNT(*) FROM DataItems"));
+            Assert.Equal(1m, Scalar(newer, "SELECT COUNT(*) FROM DataItems"));
         }
     }
 }

@@ -446,6 +446,7 @@ namespace lornelix.Data.DatabaseAccess
                 int currentIndex = _connectionStrings.IndexOf(_ActiveConnString);
                 int maxIndex = _connectionStrings.Count;
                 var currentOffsetIndex = currentIndex;
+                var stopIndex = currentIndex < 0 ? maxIndex - 1 : currentIndex;
                 do
                 {
                     currentOffsetIndex = (currentOffsetIndex + 1) % maxIndex;
@@ -457,7 +458,7 @@ namespace lornelix.Data.DatabaseAccess
                             return returnConnection;
                         }
                     }
-                } while (currentOffsetIndex != currentIndex);
+                } while (currentOffsetIndex != stopIndex);
                 return returnConnection;
             }
             return null;
@@ -621,8 +622,8 @@ namespace lornelix.Data.DatabaseAccess
         {
             lock (DataAccessManager.TheBigLock)
             {
-                // The adapter's AcceptChangesDuringFill is set here, but the ReadData overload
-                // called below sets it back to true before filling.
+                // The adapter's AcceptChangesDuringFill is set here and carried on the operation,
+                // so the ReadData overload called below applies it before filling.
                 using (var process = BeginDataOperation(dataAdapterID, false, cancellationToken))
                 {
                     var dataAdapter = process.DataAdapter;
@@ -630,6 +631,7 @@ namespace lornelix.Data.DatabaseAccess
                     {
                         ((DataAdapter)dataAdapter).AcceptChangesDuringFill = acceptChangesDuringFill;
                     }
+                    process.AcceptChangesDuringFill = acceptChangesDuringFill;
                     ReadData(dataSourceID, dataTable, parameters, process);
                 }
             }
@@ -645,7 +647,7 @@ namespace lornelix.Data.DatabaseAccess
                 IDbDataAdapter dataAdapter = existingOperation.DataAdapter;
                 if (dataAdapter is DataAdapter)
                 {
-                    ((DataAdapter)dataAdapter).AcceptChangesDuringFill = true;
+                    ((DataAdapter)dataAdapter).AcceptChangesDuringFill = existingOperation.AcceptChangesDuringFill;
                 }
 
                 if (dataAdapter == null)
@@ -1143,9 +1145,10 @@ namespace lornelix.Data.DatabaseAccess
                     {
                         throw new ArgumentException("parameters", string.Format("Incorrect number of parameters. Expected [{0}]. Got [{1}].", dataAdapter.DeleteCommand.Parameters.Count, parameters.Count));
                     }
-                    // Uses whatever connection the delete command already holds, not the active
-                    // connection string.
-                    connection = dataAdapter.DeleteCommand.Connection;
+                    // Uses a new connection for the active connection string.
+                    connection = GetActiveConnection();
+                    dataAdapter.DeleteCommand.Connection = connection;
+                    dataAdapter.DeleteCommand.Transaction = null;
 
                     SetDeleteParameters(dataAdapter, parameters);
                     // isOpen is true when the connection was not already open, so the method
@@ -1397,8 +1400,8 @@ namespace lornelix.Data.DatabaseAccess
 
         /// <summary>
         /// All version scripts run in one transaction, and it is committed only if the inner call
-        /// returns. The inner call catches script errors and reports them, so a failure still
-        /// reaches this Commit.
+        /// reports no failed script. The inner call reports script errors and returns false, so a
+        /// failure skips this Commit.
         /// </summary>
         public virtual void EnsureDatabaseVersionIsCurrent(string connectionString, bool requireUserConfirmation = true)
         {
@@ -1407,13 +1410,13 @@ namespace lornelix.Data.DatabaseAccess
                 connection.Open();
                 using (IDbTransaction transaction = connection.BeginTransaction())
                 {
-                    EnsureDatabaseVersionIsCurrent(connection, transaction, requireUserConfirmation);
-                    transaction.Commit();
+                    if (EnsureDatabaseVersionIsCurrent(connection, transaction, requireUserConfirmation))
+                        transaction.Commit();
                 }
             }
         }
 
-        protected void EnsureDatabaseVersionIsCurrent(IDbConnection connection, IDbTransaction transaction, bool requireUserConfirmation = true)
+        protected bool EnsureDatabaseVersionIsCurrent(IDbConnection connection, IDbTransaction transaction, bool requireUserConfirmation = true)
         {
             //The version will be -1 when the database is an MMS database
             decimal currentVersion = GetDatabaseVersion(connection, transaction);
@@ -1436,6 +1439,7 @@ namespace lornelix.Data.DatabaseAccess
                     {
                         GLog.Error(e);
                         _userInterface.Show(string.Format("The following error occurred during the install. No changes were made.\n\nError:\n{0}", e.ToString()), "Database Install Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        return false;
                     }
                 }
             }
@@ -1454,6 +1458,7 @@ namespace lornelix.Data.DatabaseAccess
                     {
                         GLog.Error(e);
                         _userInterface.Show(string.Format("The following error occurred during the upgrade. No changes were made.\n\nError:\n{0}", e.ToString()), "Database Install Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        return false;
                     }
                 }
             }
@@ -1467,6 +1472,7 @@ namespace lornelix.Data.DatabaseAccess
                 GLog.Info("Current database version {0} matches expected version {1}", currentVersion, expectedVersion);
                 _userInterface.Show("Database up to date.", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
+            return true;
         }
         #endregion
 
@@ -1499,6 +1505,7 @@ namespace lornelix.Data.DatabaseAccess
         {
             private DbTransaction Transaction;
             private DbConnection Connection;
+            internal bool AcceptChangesDuringFill = true;
 
             /// <summary>
             /// Enters the monitor on the data adapter and holds it until DisposeManagedResources,

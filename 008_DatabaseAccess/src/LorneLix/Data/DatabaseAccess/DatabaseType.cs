@@ -395,10 +395,11 @@ namespace LorneLix.Data.DatabaseAccess
             {
                 var selectedConnString = ActiveConnString;
                 // If ActiveConnString is not in the list, IndexOf gives -1, and the loop then
-                // starts at index 0.
+                // starts at index 0 and stops after the last index.
                 var currentIndex = ConnectionStrings.IndexOf(ActiveConnString);
                 var connStringCount = ConnectionStrings.Count;
                 var index = currentIndex;
+                var stopIndex = currentIndex < 0 ? connStringCount - 1 : currentIndex;
 
                 do
                 {
@@ -414,7 +415,7 @@ namespace LorneLix.Data.DatabaseAccess
                             return selectedConnString;
                         }
                     }
-                } while(index != currentIndex);
+                } while(index != stopIndex);
 
                 return selectedConnString;
             }
@@ -1003,10 +1004,10 @@ namespace LorneLix.Data.DatabaseAccess
                         throw new ArgumentException("parameters", String.Format("Incorrect number of parameters. Expected [{0}]. Got [{1}].", dataAdapter.DeleteCommand.Parameters.Count, parameters.Count));
                     }
 
-                    // Uses whatever connection the DeleteCommand already has, not a DataOperation,
-                    // so no transaction is started here. A command that has never been bound to a
-                    // connection is bound to the active connection string.
-                    activeConnection = dataAdapter.DeleteCommand.Connection ?? (dataAdapter.DeleteCommand.Connection = (DbConnection)GetActiveConnection());
+                    // Binds the DeleteCommand to a new connection for the active connection string,
+                    // not a DataOperation, so no transaction is started here.
+                    activeConnection = dataAdapter.DeleteCommand.Connection = (DbConnection)GetActiveConnection();
+                    dataAdapter.DeleteCommand.Transaction = null;
 
                     SetDeleteParameters(dataAdapter, parameters);
 
@@ -1238,26 +1239,26 @@ namespace LorneLix.Data.DatabaseAccess
         /// <param name="requireUserConfirmation"></param>
         public virtual void EnsureDatabaseVersionIsCurrent(string connectionString, bool requireUserConfirmation = true)
         {
-            // All the scripts run in one transaction, committed only if the inner method returns
-            // normally. Script errors are caught inside and shown to the user, so Commit still
-            // runs after a failed script. The "no changes were made" message is only accurate if
-            // the provider has already rolled back.
+            // All the scripts run in one transaction, committed only if the inner method reports
+            // no failed script. Script errors are caught inside and shown to the user, and the
+            // transaction is then disposed without a commit, which rolls it back.
             using (var conn = GetConnection(connectionString))
             {
                 conn.Open();
                 using (var transaction = conn.BeginTransaction())
                 {
-                    EnsureDatabaseVersionIsCurrent(conn, transaction, requireUserConfirmation);
-                    transaction.Commit();
+                    if (EnsureDatabaseVersionIsCurrent(conn, transaction, requireUserConfirmation))
+                        transaction.Commit();
                 }
             }
         }
 
         /// <summary>
         /// Any negative version is treated as not installed and goes through a full install. A
-        /// version higher than expected is only reported, never downgraded.
+        /// version higher than expected is only reported, never downgraded. Returns false when a
+        /// script failed.
         /// </summary>
-        protected void EnsureDatabaseVersionIsCurrent(IDbConnection connection, IDbTransaction transaction, bool requireUserConfirmation = true)
+        protected bool EnsureDatabaseVersionIsCurrent(IDbConnection connection, IDbTransaction transaction, bool requireUserConfirmation = true)
         {
             var currentVersion = GetDatabaseVersion(connection, transaction);
             var expectedVersion = ExpectedDatabaseVersion();
@@ -1276,6 +1277,7 @@ namespace LorneLix.Data.DatabaseAccess
                     {
                         _logger.Error(e, "Unexpected error");
                         _userInterface.Show($"The following error occurred during the install. No changes were made.\n\nError:\n{e.ToString()}", "Database Install Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        return false;
                     }
                 }
             }
@@ -1294,6 +1296,7 @@ namespace LorneLix.Data.DatabaseAccess
                     {
                         _logger.Error(e, "Unexpected error");
                         _userInterface.Show($"The following error occurred during the upgrade. No changes were made.\n\nError:\n{e.ToString()}", "Database Install Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        return false;
                     }
                 }
             }
@@ -1309,6 +1312,7 @@ namespace LorneLix.Data.DatabaseAccess
                 // no UI must supply a user interface that does nothing.
                 _userInterface.Show("Database up to date.", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
+            return true;
         }        
         #endregion
 
