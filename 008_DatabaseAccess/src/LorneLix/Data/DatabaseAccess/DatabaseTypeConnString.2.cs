@@ -23,11 +23,11 @@ namespace lornelix.Data.DatabaseAccess
         DatabaseTypeConnStringStatus _Status = DatabaseTypeConnStringStatus.NotValidated;
 
         /// <summary>
-        /// Matches the password key in any letter case, but only when the value ends with a
-        /// semicolon, so a trailing password with no semicolon is left as is.
+        /// Matches the password key in any letter case, whether the value ends with a
+        /// semicolon or ends the string.
         /// </summary>
         readonly static Regex passwordRegex = new Regex(
-            @"[pP][aA][sS][sS][wW][oO][rR][dD]=[^;]+;", RegexOptions.Compiled
+            @"[pP][aA][sS][sS][wW][oO][rR][dD]=[^;]+(;?)", RegexOptions.Compiled
         );
 
         public DatabaseTypeConnString(string id, string connString)
@@ -138,7 +138,7 @@ namespace lornelix.Data.DatabaseAccess
         public string GetSafeConnectionString()
         {
             // Every matched password entry is rewritten with the key spelled Password.
-            return passwordRegex.Replace(ConnectionString, "Password=****;");
+            return passwordRegex.Replace(ConnectionString, "Password=****$1");
         }
 
         /// <summary>
