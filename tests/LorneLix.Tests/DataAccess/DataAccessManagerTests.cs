@@ -57,6 +57,7 @@ namespace LorneLix.Tests.DataAccess
             WriteSettings("Ok", null, ("broken", missing), ("good", good));
             Load(Mode.Single);
             Assert.Equal(2, Oracle.ConnectionStrings.Count);
+            Assert.DoesNotContain("pw", new DatabaseTypeConnString("last", "Data Source=x;Password=pw").GetSafeConnectionString());
 
             // Without a settings file the source is unconfigured, and a load that may not show setup says so.
             SettingsFile.Delete();

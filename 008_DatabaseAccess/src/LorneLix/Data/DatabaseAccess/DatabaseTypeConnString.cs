@@ -19,11 +19,10 @@ namespace LorneLix.Data.DatabaseAccess
         private DatabaseTypeConnStringStatus _Status = DatabaseTypeConnStringStatus.NotValidated;
 
         /// <summary>
-        /// Matches only a password element that ends with a semicolon, case-insensitively on the
-        /// key; a password placed last without a trailing semicolon, or written with spaces around
-        /// the equals sign, is left unmasked.
+        /// Matches a password element with or without a trailing semicolon, case-insensitively on
+        /// the key; a password written with spaces around the equals sign is left unmasked.
         /// </summary>
-        private static Regex passwordRegex = new Regex("[pP][aA][sS][sS][wW][oO][rR][dD]=[^;]+;", RegexOptions.Compiled);
+        private static Regex passwordRegex = new Regex("[pP][aA][sS][sS][wW][oO][rR][dD]=[^;]+;?", RegexOptions.Compiled);
 
         // Used to store the error message created if this connection string has an error.
         // Follow nameing convention of the Exception class.
