@@ -720,6 +720,7 @@ namespace LorneLix.Data.DatabaseAccess.Interfaces
             catch (Exception ex)
             {
                 cmbWizDatabase.Items.Clear();
+                _lastUsedConnectinStringForDatabaseList = null;
 
                 // The button is enabled again by cmbWizDatabase_SelectedIndexChanged once the
                 // database box holds text.
