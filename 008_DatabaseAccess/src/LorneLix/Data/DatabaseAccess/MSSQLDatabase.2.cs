@@ -593,7 +593,7 @@ Do you want to enter the connection string again?", tempConnString.ErrorMessage)
         /// GO must be preceded by whitespace, so a GO at the very start of the script is not a
         /// separator; the match is case-insensitive and also takes an optional semicolon.
         /// </summary>
-        readonly Regex batchingRegex = new Regex(@"\s+GO;?\s?", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline);
+        readonly Regex batchingRegex = new Regex(@"\s+GO\b;?\s?", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline);
 
         #endregion
 
