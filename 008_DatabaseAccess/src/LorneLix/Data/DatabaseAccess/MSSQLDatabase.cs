@@ -22,7 +22,7 @@ namespace LorneLix.Data.DatabaseAccess
     {
         private static readonly ILogger _logger = Log.ForContext<MSSQLDatabase>();
 
-        private Regex batchingRegex = new Regex("\\s+GO;?\\s?", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline);
+        private Regex batchingRegex = new Regex("\\s+GO;?(?!\\S)\\s?", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline);
 
         #region Constructors
 
