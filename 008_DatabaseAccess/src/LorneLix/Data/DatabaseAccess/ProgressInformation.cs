@@ -25,7 +25,7 @@ namespace LorneLix.Data.DatabaseAccess
             if (UpdateProgressEvent != null)
             {
                 RowsUpdated++;
-                UpdateProgressEvent(new UpdateProgressCallbackEventArgs(RowsUpdated / RowsToUpdate));
+                UpdateProgressEvent(new UpdateProgressCallbackEventArgs((float)RowsUpdated / RowsToUpdate));
             }
         }
     }
