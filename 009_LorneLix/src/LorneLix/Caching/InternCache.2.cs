@@ -36,6 +36,7 @@ namespace lornelix.Caching
                 LinkedList<WeakReference> linkedListValue;
 
                 //// First we test in read-only mode, removing any dead nodes that we find until we find a live on
+                lock (s_Lock)
                 if (references.TryGetValue(key, out linkedListValue))
                 {
                     var currentNode = linkedListValue.First;
@@ -113,7 +114,10 @@ namespace lornelix.Caching
                             currentNode = currentNode.Next;
                         }
 
-                        linkedListValue.AddFirst(new WeakReference(baseline));
+                        lock (linkedListValue)
+                        {
+                            linkedListValue.AddFirst(new WeakReference(baseline));
+                        }
                         returnValue = baseline;
                     }
                     else
@@ -170,6 +174,7 @@ namespace lornelix.Caching
                 LinkedList<WeakReference> linkedListValue;
 
                 //// First we test in read-only mode, removing any dead nodes that we find until we find a live on
+                lock (s_Lock)
                 if (references.TryGetValue(key, out linkedListValue))
                 {
                     var currentNode = linkedListValue.First;
