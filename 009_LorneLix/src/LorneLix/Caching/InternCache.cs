@@ -46,7 +46,7 @@ namespace LorneLix.Caching
 
     /// <summary>
     /// Returns an existing instance equal to baseline, or stores baseline and returns it. The fast
-    /// path reads the dictionary without s_Lock, and any exception falls back to returning baseline
+    /// path also reads the dictionary under s_Lock, and any exception falls back to returning baseline
     /// uncached, so callers always get a usable value.
     /// </summary>
     public static T GetReference(T baseline)
@@ -57,7 +57,9 @@ namespace LorneLix.Caching
       {
         var hash = baseline.GetHashCode();
         // fast path
-        if (references.TryGetValue(hash, out var var))
+        LinkedList<WeakReference> var;
+        lock (s_Lock)
+        if (references.TryGetValue(hash, out var))
         {
           var node = var.First;
           while (node != null)
@@ -71,8 +73,7 @@ namespace LorneLix.Caching
               return target;
             if (outdated)
             {
-              // Dead nodes are unlinked under the bucket's own lock, because other readers may
-              // walk the same list concurrently.
+              // Dead nodes are unlinked under the bucket's own lock as well as s_Lock.
               lock (var)
               {
                 var removingNode = node;
@@ -88,7 +89,7 @@ namespace LorneLix.Caching
         lock (s_Lock)
         {
           // The lookup is repeated under s_Lock because another thread may have added an equal
-          // instance since the lock-free pass.
+          // instance since the fast pass released the lock.
           if (references.TryGetValue(hash, out var))
           {
             var node = var.First;
@@ -158,7 +159,9 @@ namespace LorneLix.Caching
       {
         var hash = equalityComparer.GetProxyHashCode(proxy);
         // fast path
-        if (references.TryGetValue(hash, out var var))
+        LinkedList<WeakReference> var;
+        lock (s_Lock)
+        if (references.TryGetValue(hash, out var))
         {
           var node = var.First;
           while (node != null)
@@ -377,8 +380,8 @@ namespace LorneLix.Caching
     }
   }
   /// <summary>
-  /// String-only version of InternCache&lt;T&gt;. Unlike that class, dead nodes on the fast path
-  /// are removed without any lock.
+  /// String-only version of InternCache&lt;T&gt;. Dead nodes on the fast path
+  /// are removed under s_Lock.
   /// </summary>
   public static class StringCache
   {
@@ -397,7 +400,9 @@ namespace LorneLix.Caching
       {
         var hash = baseline.GetHashCode();
         // fast path
-        if (references.TryGetValue(hash, out var var))
+        LinkedList<WeakReference> var;
+        lock (s_Lock)
+        if (references.TryGetValue(hash, out var))
         {
           var node = var.First;
           while (node != null)
@@ -466,8 +471,8 @@ namespace LorneLix.Caching
     }
     public static void Clear()
     {
-      // Clears without taking s_Lock.
-      references.Clear();
+      lock (s_Lock)
+        references.Clear();
     }
     public static void Pack()
     {
@@ -539,6 +544,7 @@ namespace LorneLix.Caching
       if (baseline is null)
         throw new ArgumentNullException(nameof(baseline));
 
+      lock (s_Lock)
       try
       {
         var hash = baseline.GetHashCode();
@@ -645,8 +651,7 @@ namespace LorneLix.Caching
           }
         }
 
-        // Reached only when the hash is absent. Dictionary.Add throws if another thread inserted
-        // meanwhile, and the catch below then returns baseline uncached.
+        // Reached only when the hash is absent.
         references.Add(hash, new WeakReference<string>(baseline));
         return baseline;
       }
@@ -662,7 +667,8 @@ namespace LorneLix.Caching
     }
     public static void Clear()
     {
-      references.Clear();
+      lock (s_Lock)
+        references.Clear();
     }
     /// <summary>
     /// Buckets that are entirely dead are removed. Partly dead arrays are rebuilt and written back
