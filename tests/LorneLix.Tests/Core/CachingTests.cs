@@ -29,7 +29,7 @@ namespace LorneLix.Tests.Core
             var kept = new object();
             dictionary.Add("kept", kept);
             // Added from another thread, so that no stack slot of this one keeps the value alive.
-            var adder = new Thread(() => dictionary.Add("lost", new object()));
+            var adder = new Thread(() => { dictionary.Add("lost", new object()); dictionary.Add("gone", new object()); });
             adder.Start();
             adder.Join();
 
@@ -40,6 +40,9 @@ namespace LorneLix.Tests.Core
             Assert.True(dictionary.TryGetValue("kept", out var value) && value == kept);
             Assert.False(dictionary.TryGetValue("lost", out _));
             Assert.Same(kept, dictionary.GetValueOrCreate("kept", () => new object()));
+            // A key whose value was collected counts as absent, so Add takes it again.
+            dictionary.Add("gone", kept);
+            Assert.True(dictionary.TryGetValue("gone", out value) && value == kept);
             GC.KeepAlive(kept);
         }
     }

@@ -201,8 +201,13 @@ namespace lornelix.Caching
         {
             lock (_map)
             {
-                // Throws for an existing key even if its value is dead; the indexer set replaces
-                // instead.
+                // Throws for an existing key whose value is alive; a dead entry counts as absent
+                // and is replaced.
+                WeakReference existing;
+                if (_map.TryGetValue(key, out existing) && !existing.IsAlive)
+                {
+                    _map.Remove(key);
+                }
                 _map.Add(key, new WeakReference(value));
             }
         }

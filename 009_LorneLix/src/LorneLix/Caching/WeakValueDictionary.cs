@@ -126,7 +126,11 @@ public sealed class WeakValueDictionary<TKey, TValue> : IDictionary<TKey, TValue
   public void Add(TKey key, TValue value)
   {
     lock (_map)
+    {
+      if (_map.TryGetValue(key, out var existing) && !existing.IsAlive)
+        _map.Remove(key);
       _map.Add(key, new System.WeakReference(value));
+    }
   }
 
   public bool Remove(TKey key)
@@ -155,8 +159,7 @@ public sealed class WeakValueDictionary<TKey, TValue> : IDictionary<TKey, TValue
       // Failing that, create (atomically) a new instance of the object
       // and add it to the dictionary.
       var newValue = defaultValueFactory();
-      // Add throws if a dead entry for the key survived. TryGetValue above removes such an entry,
-      // so this does not happen.
+      // TryGetValue above removes a dead entry for the key, and Add would replace one anyway.
       Add(key, newValue);
       return newValue;
     }
