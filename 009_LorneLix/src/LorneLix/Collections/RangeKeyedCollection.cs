@@ -94,9 +94,9 @@ namespace lornelix.Collections
                     _keys[rangeStartIndex - 1] = _keys[rangeStartIndex + 1];
                     _keys.RemoveRange(rangeStartIndex, 2);
                     _data.RemoveAt(dataIndex);
-                    // Moves the caller's index back by one, because the pair it pointed at is
-                    // gone.
-                    rangeStartIndex = rangeStartIndex - 1;
+                    // Moves the caller's index back to the previous range's start, because the
+                    // pair it pointed at is gone.
+                    rangeStartIndex = rangeStartIndex - 2;
                 }
             }
         }
@@ -163,6 +163,11 @@ namespace lornelix.Collections
                     else
                     {
                         // exact key found
+                        if (rangeStartIndex % 2 > 0 && _keyComparer.Compare(_keys[rangeStartIndex - 1], key) == 0)
+                        {
+                            // hit the end copy of a single-key range, use its start instead
+                            rangeStartIndex--;
+                        }
                         if (rangeStartIndex % 2 == 0)
                         {
                             // the found key is a start key
