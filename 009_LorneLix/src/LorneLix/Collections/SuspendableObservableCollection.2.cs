@@ -23,7 +23,14 @@ namespace lornelix.Collections
         {
             lock (_suspenderLock)
             {
-                return _CollectionChangedSuspender = new CollectionChangedSuspender(this);
+                var previous = _CollectionChangedSuspender;
+                _CollectionChangedSuspender = new CollectionChangedSuspender(this);
+                if (previous != null && previous.Args != null)
+                {
+                    _CollectionChangedSuspender.OnCollectionChanged(previous.Args);
+                }
+
+                return _CollectionChangedSuspender;
             }
 
         }
