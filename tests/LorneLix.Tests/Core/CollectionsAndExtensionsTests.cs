@@ -26,6 +26,9 @@ namespace LorneLix.Tests.Core
                 {
                     collection.Add(2);
                     collection.Remove(1);
+                    // A nested suspender leaves the held-back notice with the outer one.
+                    using (collection.SuspendCollectionChangedNotifications())
+                        collection.Add(3);
                     Assert.Single(notices);
                 }
             }

@@ -18,14 +18,16 @@ namespace LorneLix.Collections
         }
 
         /// <summary>
-        /// Each call replaces any current suspender. Disposing the replaced one no longer resumes
-        /// anything, because Resume ignores suspenders that are not current, and its held-back
-        /// notices are lost.
+        /// A call while a suspender is current returns one that is not current. Disposing it resumes
+        /// nothing, because Resume ignores suspenders that are not current, and the current one keeps
+        /// holding notices until it is disposed.
         /// </summary>
         public IDisposable SuspendCollectionChangedNotifications()
         {
             lock (_suspenderLock)
             {
+                if (_CollectionChangedSuspender != null)
+                    return new CollectionChangedSuspender(this);
                 _CollectionChangedSuspender = new CollectionChangedSuspender(this);
                 return _CollectionChangedSuspender;
             }
@@ -54,7 +56,7 @@ namespace LorneLix.Collections
         {
             lock (_suspenderLock)
             {
-                // A stale suspender, one already replaced or already resumed, does nothing, so
+                // A stale suspender, one never made current or already resumed, does nothing, so
                 // double disposal cannot raise a notice twice.
                 if (ReferenceEquals(_CollectionChangedSuspender, suspender))
                 {
