@@ -82,8 +82,8 @@ namespace lornelix.Comparers
         return 0;
       }
 
-      // seed by the type so if not the same type then do not match
-      int workingHashCode = obj.GetType().GetHashCode();
+      // seed with a constant so equal dictionaries of different types still match
+      int workingHashCode = c_seed;
 
       // NOTE: The problem with just building the hash from the underlying ToArray on the dictionary is once you serialise it via the standard
       // .Net binary serialiser the order the keys can change even though they still match on a pairwise basis. Therefore we have to sort by key
