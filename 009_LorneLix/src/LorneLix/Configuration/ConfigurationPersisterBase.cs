@@ -176,7 +176,7 @@ namespace LorneLix.Configuration
             // Every ApplySettings and callback below runs while _registrations is locked.
             lock (_registrations)
             {
-                foreach (RegistrationHolder registration in _registrations.Where(t => t.ConfigurationKey.Equals(key)))
+                foreach (RegistrationHolder registration in _registrations.Where(t => t.ConfigurationKey.Equals(key)).ToArray())
                 {
                     // A holder of a different T under the same key is skipped without error.
                     var registrationOfType = registration as RegistrationHolder<T>;

@@ -32,6 +32,8 @@ namespace LorneLix.Tests.Core.Configuration
                 persister.ChangeConfiguration(retries, 5);
                 Assert.Throws<InvalidOperationException>(() => persister.ChangeConfiguration(new ConfigurationKey<string>("Retries"), "x"));
             }
+            IDisposable once = null;
+            once = persister.RegisterForConfigurationChange(retries, (key, value) => once?.Dispose());
             persister.ChangeConfiguration(retries, 6);
             persister.MapKeyToConfiguration("Name", "feed");
 
