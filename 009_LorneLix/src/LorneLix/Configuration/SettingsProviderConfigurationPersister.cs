@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 
 using LorneLix.TypeConverters;
 
@@ -58,7 +59,7 @@ namespace LorneLix.Configuration
 			{
 				try
 				{
-					convertedValue = converter.ConvertFrom(value.SerializedValue);
+					convertedValue = converter.ConvertFrom(null, CultureInfo.InvariantCulture, value.SerializedValue);
 				}
 				catch (Exception ex)
 				{

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using LorneLix.Configuration;
 using Xunit;
@@ -51,18 +53,31 @@ namespace LorneLix.Tests.Core.Configuration
         {
             var port = new ConfigurationKey<int>("Port");
             var feeds = new ConfigurationKey<List<string>>("Feeds");
+            var rate = new ConfigurationKey<decimal>("Rate");
             SettingsProviderConfigurationPersister Create()
             {
                 var persister = new SettingsProviderConfigurationPersister();
                 persister.MapDefault().UseSettingsProviderType(typeof(WritableApplicationScopedSettingsProvider)).AsApplicationSetting().WithSectionName("Defaults");
                 persister.Map("Feeds").SerialiseAsDataContract().WithSectionName("Updater");
+                persister.Map("Rate").UseTypeConverter(typeof(DecimalConverter));
                 return persister;
             }
 
             var first = Create();
             first.ChangeConfiguration(port, 9002);
             first.ChangeConfiguration(feeds, new List<string> { "a", "b" });
+            first.ChangeConfiguration(rate, 2.5m);
             var second = Create();
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(2.5m, second.GetConfiguration(rate).Value);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             Assert.Equal(9002, second.GetConfiguration(port).Value);
             Assert.Equal(new[] { "a", "b" }, second.GetConfiguration(feeds).Value);
