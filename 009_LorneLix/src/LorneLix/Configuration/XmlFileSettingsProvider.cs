@@ -99,19 +99,20 @@ namespace LorneLix.Configuration
 				catch (Exception ex)
 				{
 					GLog.Error(ex, "Failed to delete settings file '{0}'.", FileName);
+					throw;
 				}
 			}
 
 			try
 			{
 				GLog.Verbose("Renaming tempory settings file from '{0}' to '{1}'.", tempFile, FileName);
-				// If deletion above failed, Move throws because the target exists, and the error
-				// is just logged.
+				// A failed rename is logged and then rethrown to the caller.
 				File.Move(tempFile, FileName);
 			}
 			catch (Exception ex)
 			{
 				GLog.Error(ex, "Failed to rename settings file '{0}' to '{1}'.", tempFile, FileName);
+				throw;
 			}
 		}
 
