@@ -38,6 +38,10 @@ namespace LorneLix.Tests.Core
                 Assert.Equal(new[] { 5, 5, 5, 7 }, reader.ReadArrayWithRepeatValueEncoding(r => r.ReadInt32()));
                 Assert.Equal(stream.Length, stream.Position);
             }
+
+            var none = new MemoryStream();
+            new BinaryWriter(none).WriteStrings(new[] { "x" }, 0);
+            Assert.Equal(new byte[] { 0 }, none.ToArray());
         }
     }
 }

@@ -132,6 +132,11 @@ namespace LorneLix.Core.Extensions.IO
 
             int itemsRemaining = count;
 
+            if (count == 0)
+            {
+                return;
+            }
+
             foreach (T item in items)
             {
                 writeSingleItem(binaryWriter, item);
