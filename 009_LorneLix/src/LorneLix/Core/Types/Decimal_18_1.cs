@@ -253,7 +253,7 @@ namespace LorneLix.Core.Types
 		public static Decimal_18_1 operator +(Decimal_18_1 first, Decimal_18_1 second)
 		{
 			// checked raises OverflowException instead of wrapping past the long range.
-			return new Decimal_18_1(checked(first._value + second._value));
+			return CheckRange(checked(first._value + second._value));
 		}
 	
 		/// <summary>
@@ -262,7 +262,15 @@ namespace LorneLix.Core.Types
 		/// <exception cref="OverflowException"/>
 		public static Decimal_18_1 operator -(Decimal_18_1 first, Decimal_18_1 second)
 		{
-            return new Decimal_18_1(checked(first._value - second._value));
+            return CheckRange(checked(first._value - second._value));
+		}
+
+		private static Decimal_18_1 CheckRange(long value)
+		{
+			if (value > _maxDecimalValue * _scale || value < _minDecimalValue * _scale)
+				throw new OverflowException(string.Format("Value must be between {0} and {1}", _minDecimalValue, _maxDecimalValue));
+
+			return new Decimal_18_1(value);
 		}
 
 		/// <summary>

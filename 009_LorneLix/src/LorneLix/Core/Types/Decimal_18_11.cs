@@ -217,12 +217,22 @@ namespace LorneLix.Core.Types
         public static Decimal_18_11 operator +(Decimal_18_11 first, Decimal_18_11 second)
         {
             // checked turns a long overflow into an OverflowException instead of a wrapped sign.
-            return new Decimal_18_11(checked(first._value + second._value));
+            return CheckRange(checked(first._value + second._value));
         }
 
         public static Decimal_18_11 operator -(Decimal_18_11 first, Decimal_18_11 second)
         {
-            return new Decimal_18_11(checked(first._value - second._value));
+            return CheckRange(checked(first._value - second._value));
+        }
+
+        private static Decimal_18_11 CheckRange(long value)
+        {
+            if (value > _maxDecimalValue * _scale || value < _minDecimalValue * _scale)
+            {
+                throw new OverflowException($"Value must be between {_minDecimalValue} and {_maxDecimalValue}");
+            }
+
+            return new Decimal_18_11(value);
         }
 
         public static Decimal_18_11 operator -(Decimal_18_11 value)

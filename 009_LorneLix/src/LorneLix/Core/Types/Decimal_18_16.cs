@@ -310,9 +310,9 @@ public readonly struct Decimal_18_16
     /// </remarks>
     public static Decimal_18_16 operator +(Decimal_18_16 first, Decimal_18_16 second)
     {
-        // checked throws OverflowException only on long overflow. A sum past MaxValue but inside
-        // long is stored without a range check.
-        return new Decimal_18_16(checked(first._value + second._value));
+        // checked throws OverflowException on long overflow, and CheckRange throws it for a result
+        // outside MinValue to MaxValue.
+        return CheckRange(checked(first._value + second._value));
     }
 
     /// <remarks>
@@ -320,7 +320,17 @@ public readonly struct Decimal_18_16
     /// </remarks>
     public static Decimal_18_16 operator -(Decimal_18_16 first, Decimal_18_16 second)
     {
-        return new Decimal_18_16(checked(first._value - second._value));
+        return CheckRange(checked(first._value - second._value));
+    }
+
+    private static Decimal_18_16 CheckRange(long value)
+    {
+        if (value > _maxDecimalValue * _scale || value < _minDecimalValue * _scale)
+        {
+            throw new OverflowException($"Value must be between {_minDecimalValue} and {_maxDecimalValue}");
+        }
+
+        return new Decimal_18_16(value);
     }
 
     /// <remarks>

@@ -254,7 +254,7 @@ namespace LorneLix.Core.Types
 		public static Decimal_18_4 operator +(Decimal_18_4 first, Decimal_18_4 second)
 		{
 			// checked raises OverflowException instead of wrapping past the long range.
-			return new Decimal_18_4(checked(first._value + second._value));
+			return CheckRange(checked(first._value + second._value));
 		}
 	
 		/// <summary>
@@ -263,7 +263,15 @@ namespace LorneLix.Core.Types
 		/// <exception cref="OverflowException"/>
 		public static Decimal_18_4 operator -(Decimal_18_4 first, Decimal_18_4 second)
 		{
-            return new Decimal_18_4(checked(first._value - second._value));
+            return CheckRange(checked(first._value - second._value));
+		}
+
+		private static Decimal_18_4 CheckRange(long value)
+		{
+			if (value > _maxDecimalValue * _scale || value < _minDecimalValue * _scale)
+				throw new OverflowException(string.Format("Value must be between {0} and {1}", _minDecimalValue, _maxDecimalValue));
+
+			return new Decimal_18_4(value);
 		}
 
 		/// <summary>

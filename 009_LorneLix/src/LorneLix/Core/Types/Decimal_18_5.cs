@@ -190,9 +190,19 @@ namespace LorneLix.Core.Types
         public static bool operator >=(Decimal_18_5 first, Decimal_18_5 second) => first._value >= second._value;
 
         //Arithmetic
-        public static Decimal_18_5 operator +(Decimal_18_5 first, Decimal_18_5 second) => new Decimal_18_5(checked(first._value + second._value));
+        public static Decimal_18_5 operator +(Decimal_18_5 first, Decimal_18_5 second) => CheckRange(checked(first._value + second._value));
 
-        public static Decimal_18_5 operator -(Decimal_18_5 first, Decimal_18_5 second) => new Decimal_18_5(checked(first._value - second._value));
+        public static Decimal_18_5 operator -(Decimal_18_5 first, Decimal_18_5 second) => CheckRange(checked(first._value - second._value));
+
+        private static Decimal_18_5 CheckRange(long value)
+        {
+            if (value > _maxDecimalValue * _scale || value < _minDecimalValue * _scale)
+            {
+                throw new OverflowException($"Value must be between {_minDecimalValue} and {_maxDecimalValue}");
+            }
+
+            return new Decimal_18_5(value);
+        }
 
         public static Decimal_18_5 operator -(Decimal_18_5 value) => new Decimal_18_5(-value._value);
 

@@ -190,9 +190,19 @@ namespace LorneLix.Core.Types
         public static bool operator >=(Decimal_18_8 first, Decimal_18_8 second) => first._value >= second._value;
 
         //Arithmetic
-        public static Decimal_18_8 operator +(Decimal_18_8 first, Decimal_18_8 second) => new Decimal_18_8(checked(first._value + second._value));
+        public static Decimal_18_8 operator +(Decimal_18_8 first, Decimal_18_8 second) => CheckRange(checked(first._value + second._value));
 
-        public static Decimal_18_8 operator -(Decimal_18_8 first, Decimal_18_8 second) => new Decimal_18_8(checked(first._value - second._value));
+        public static Decimal_18_8 operator -(Decimal_18_8 first, Decimal_18_8 second) => CheckRange(checked(first._value - second._value));
+
+        private static Decimal_18_8 CheckRange(long value)
+        {
+            if (value > _maxDecimalValue * _scale || value < _minDecimalValue * _scale)
+            {
+                throw new OverflowException($"Value must be between {_minDecimalValue} and {_maxDecimalValue}");
+            }
+
+            return new Decimal_18_8(value);
+        }
 
         public static Decimal_18_8 operator -(Decimal_18_8 value) => new Decimal_18_8(-value._value);
 

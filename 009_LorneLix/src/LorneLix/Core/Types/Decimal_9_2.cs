@@ -291,9 +291,9 @@ public readonly struct Decimal_9_2
     /// </remarks>
     public static Decimal_9_2 operator +(Decimal_9_2 first, Decimal_9_2 second)
     {
-        // checked throws OverflowException only on int overflow. A sum past MaxValue but inside
-        // int is stored without a range check.
-        return new Decimal_9_2(checked(first._value + second._value));
+        // checked throws OverflowException on int overflow, and CheckRange throws it for a result
+        // outside MinValue to MaxValue.
+        return CheckRange(checked(first._value + second._value));
     }
 
     /// <remarks>
@@ -301,7 +301,17 @@ public readonly struct Decimal_9_2
     /// </remarks>
     public static Decimal_9_2 operator -(Decimal_9_2 first, Decimal_9_2 second)
     {
-        return new Decimal_9_2(checked(first._value - second._value));
+        return CheckRange(checked(first._value - second._value));
+    }
+
+    private static Decimal_9_2 CheckRange(int value)
+    {
+        if (value > _maxValue * _scale || value < _minValue * _scale)
+        {
+            throw new OverflowException($"Value must be between {_minValue} and {_maxValue}");
+        }
+
+        return new Decimal_9_2(value);
     }
 
     /// <remarks>
