@@ -113,10 +113,18 @@ namespace LorneLix.Core.Types
         public static bool operator >(Decimal_9_7 first, Decimal_9_7 second) => first._value > second._value;
         public static bool operator >=(Decimal_9_7 first, Decimal_9_7 second) => first._value >= second._value;
         /// <summary>
-        /// checked throws OverflowException on int overflow instead of wrapping.
+        /// checked throws OverflowException on int overflow instead of wrapping, and results outside
+        /// the documented range throw OverflowException too.
         /// </summary>
-        public static Decimal_9_7 operator +(Decimal_9_7 first, Decimal_9_7 second) => new Decimal_9_7(checked(first._value + second._value));
-        public static Decimal_9_7 operator -(Decimal_9_7 first, Decimal_9_7 second) => new Decimal_9_7(checked(first._value - second._value));
+        public static Decimal_9_7 operator +(Decimal_9_7 first, Decimal_9_7 second) => CheckRange(checked(first._value + second._value));
+        public static Decimal_9_7 operator -(Decimal_9_7 first, Decimal_9_7 second) => CheckRange(checked(first._value - second._value));
+
+        private static Decimal_9_7 CheckRange(int value)
+        {
+            if (value > _maxValue * _scale || value < _minValue * _scale)
+                throw new OverflowException($"Value must be between {_minValue} and {_maxValue}");
+            return new Decimal_9_7(value);
+        }
         public static Decimal_9_7 operator -(Decimal_9_7 value) => new Decimal_9_7(-value._value);
 
         public override string ToString() => ((decimal)this).ToString();
