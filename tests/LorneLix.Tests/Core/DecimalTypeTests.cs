@@ -46,6 +46,11 @@ namespace LorneLix.Tests.Core
 
             Assert.Throws<ArgumentOutOfRangeException>(() => Rethrow(() => Make(unit / 10)));
             Assert.Throws<ArgumentOutOfRangeException>(() => Rethrow(() => Make(max + unit)));
+            if ((precision == 9 && scale >= 5) || (precision == 18 && scale == 15))
+            {
+                Assert.Throws<OverflowException>(() => Rethrow(() => Call("op_Addition", Make(max), Make(unit))));
+                Assert.Throws<OverflowException>(() => Rethrow(() => Call("op_Subtraction", Make(-max), Make(unit))));
+            }
         }
 
         private static void Rethrow(Func<object> action)

@@ -216,7 +216,16 @@ namespace LorneLix.Core.Types
         public static Decimal_9_8 operator +(Decimal_9_8 first, Decimal_9_8 second)
         {
             // checked makes Int32 overflow throw OverflowException instead of wrapping.
-            return new Decimal_9_8(checked(first._value + second._value));
+            return InRange(checked(first._value + second._value));
+        }
+
+        static Decimal_9_8 InRange(int raw)
+        {
+            if (raw > _maxValue * _scale || raw < _minValue * _scale)
+            {
+                throw new OverflowException($"Value must be between {_minValue} and {_maxValue}");
+            }
+            return new Decimal_9_8(raw);
         }
 
 
@@ -228,7 +237,7 @@ namespace LorneLix.Core.Types
         /// <returns>their difference</returns>
         public static Decimal_9_8 operator -(Decimal_9_8 first, Decimal_9_8 second)
         {
-            return new Decimal_9_8(checked(first._value - second._value));
+            return InRange(checked(first._value - second._value));
         }
 
         /// <summary>
