@@ -368,9 +368,11 @@ namespace lornelix.Settings
                }
                else
                {                
-                  // Updated is raised only when the count rises. Example: recorded 3 and incoming
-                  // 4 gives Updated, while incoming 3 or 0 gives no event.
-                  if (actualUnderlyingSetting.ChangeCount > previousValue.ChangeCount)
+                  // Updated is raised when the count rises or when the value falls back to the
+                  // default. Example: recorded 3 and incoming 4 or 0 gives Updated, while incoming
+                  // 3 gives no event.
+                  if (actualUnderlyingSetting.ChangeCount > previousValue.ChangeCount
+                      || actualUnderlyingSetting.ChangeCount == DefaultSettingChangeCount)
                   {
                      settingChange = new SettingChange<T>(key, SettingChangeType.Updated, setting.Value);
                   }
@@ -1566,12 +1568,12 @@ namespace lornelix.Settings
       /// <returns>The updated or newly added setting.</returns>
       public ISetting<T> AddOrUpdateSetting<T>(ISettingLockToken<T> lockToken, String name, T data, ISecurityInformation securityInformation, IEnumerable<ISettingTag> tags)
       {         
-         // TryGetSetting applies read permission and the key's default, so the choice between
-         // update and add follows what this user can read.
-         var existingSetting = TryGetSetting(lockToken.Key);
-         if (existingSetting.HasValue)
+         // TryFindSettingByKey looks at the stored setting only, so the choice between update and
+         // add does not depend on read permission or the key's default.
+         ISetting<T> existingSetting;
+         if (TryFindSettingByKey(lockToken.Key, out existingSetting))
          {
-            var newSetting = existingSetting.Value;            
+            var newSetting = existingSetting;            
 
             // The rebuilt setting keeps the stored setting's change count.
             newSetting = new Setting<T>(newSetting.Key, name, data, securityInformation, newSetting.ChangeCount, tags);
