@@ -64,6 +64,11 @@ namespace LorneLix.Tests.Data
             Assert.True(cache.TryAdd(4, "four"));
             cache.PurgeUnused(Noon);
             Assert.Equal(new[] { 3, 4 }, cache.Keys.OrderBy(k => k));
+            foreach (var key in cache.Keys)
+            {
+                Assert.True(cache.TryAdd(key + 10, "copy"));
+            }
+            Assert.Equal(4, cache.Values.Count());
             cache.PurgeAll();
             Assert.Empty(cache.Values);
         }

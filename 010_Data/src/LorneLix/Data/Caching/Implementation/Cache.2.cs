@@ -100,9 +100,9 @@ namespace lornelix.Data.Caching.Implementation
 
         public virtual IDictionary<TKey, TCacheItem> GetMany(IEnumerable<TKey> keys, out IEnumerable<TKey> missingKeys)
         {
-            // This locks on this, while TryGet and the purge methods lock on InternalCache, so the
-            // two groups of members do not exclude each other.
-            lock(this)
+            // This locks on InternalCache, as TryGet and the purge methods do, so these members
+            // exclude each other.
+            lock(InternalCache)
             {
                 var missingKeysList = new List<TKey>();
                 var foundItems = new Dictionary<TKey, TCacheItem>();
@@ -133,7 +133,7 @@ namespace lornelix.Data.Caching.Implementation
         /// </summary>
         public virtual bool TryAdd(TKey key, TCacheItem item, bool guaranteeEjectionOnNextPurgeUnused)
         {
-            lock (this)
+            lock (InternalCache)
             {
                 if (InternalCache.ContainsKey(key))
                 {
@@ -202,14 +202,17 @@ namespace lornelix.Data.Caching.Implementation
         }
 
         /// <summary>
-        /// Keys and Values are live views returned without a lock, so enumerating them while the
-        /// cache changes can throw.
+        /// Keys and Values are snapshots taken under the InternalCache lock, so later changes to
+        /// the cache do not show in them.
         /// </summary>
         public IEnumerable<TKey> Keys
         {
             get
             {
-                return InternalCache.Keys;
+                lock (InternalCache)
+                {
+                    return InternalCache.Keys.ToArray();
+                }
             }
         }
 
@@ -217,7 +220,10 @@ namespace lornelix.Data.Caching.Implementation
         {
             get
             {
-                return InternalCache.Values;
+                lock (InternalCache)
+                {
+                    return InternalCache.Values.ToArray();
+                }
             }
         }
 

@@ -143,11 +143,30 @@ namespace LorneLix.Data.Caching.Implementation
     }
 
     /// <summary>
-    /// These expose the live collections without the lock, so enumerating them while another thread
-    /// writes can throw.
+    /// These are snapshots taken under the InternalCache lock, so later changes to the cache do not
+    /// show in them.
     /// </summary>
-    public IEnumerable<TKey> Keys => InternalCache.Keys;
-    public IEnumerable<TCacheItem> Values => InternalCache.Values;
+    public IEnumerable<TKey> Keys
+    {
+      get
+      {
+        lock (InternalCache)
+        {
+          return InternalCache.Keys.ToArray();
+        }
+      }
+    }
+
+    public IEnumerable<TCacheItem> Values
+    {
+      get
+      {
+        lock (InternalCache)
+        {
+          return InternalCache.Values.ToArray();
+        }
+      }
+    }
 
     protected IEnumerable<TKey> PurgeKeysInternal(IEnumerable<TKey> toPurge)
     {
