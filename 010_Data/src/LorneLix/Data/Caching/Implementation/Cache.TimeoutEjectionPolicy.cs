@@ -72,7 +72,7 @@ namespace lornelix.Data.Caching.Implementation
 
 		public override IDictionary<TKey, TCacheItem> GetMany(IEnumerable<TKey> keys, out IEnumerable<TKey> missingKeys)
 		{
-			lock(this)
+			lock(InternalCache)
 			{
 				var results = base.GetMany(keys, out missingKeys);
 				UpdateLastAccessTime(results.Keys, ReferenceTime);
@@ -82,7 +82,7 @@ namespace lornelix.Data.Caching.Implementation
 
 		public override bool TryAdd(TKey key, TCacheItem item, bool guaranteeEjectionOnNextPurgeUnused)
 		{
-			lock(this)
+			lock(InternalCache)
 			{
 				if (base.TryAdd(key, item, guaranteeEjectionOnNextPurgeUnused))
 				{
