@@ -63,7 +63,7 @@ namespace lornelix.Data.Caching.Implementation
                             GLog.Warning(ex, "[{0}] occurred while attempting to [{1}] on [{2}].",
                                 ex.GetType().Name,
                                 purgeOperation.Method.Name,
-                                item.GetType().Name);
+                                item == null ? "collected cache" : item.GetType().Name);
 
                             errorCaches++;
                         }
