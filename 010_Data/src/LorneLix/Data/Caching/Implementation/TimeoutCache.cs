@@ -132,7 +132,7 @@ namespace LorneLix.Data.Caching.Implementation
 
     public override IDictionary<TKey, TCacheItem> GetMany(IEnumerable<TKey> keys, out IEnumerable<TKey> missingKeys)
     {
-      lock (this)
+      lock (InternalCache)
       {
         var cachedItemsAndKeysFilteredFromRequested = base.GetMany(keys, out missingKeys);
 
@@ -145,7 +145,7 @@ namespace LorneLix.Data.Caching.Implementation
 
     public override bool TryAdd(TKey key, TCacheItem item, bool guaranteeEjectionOnNextPurgeUnused)
     {
-      lock (this)
+      lock (InternalCache)
       {
         var tryAdd = base.TryAdd(key, item, guaranteeEjectionOnNextPurgeUnused);
 
