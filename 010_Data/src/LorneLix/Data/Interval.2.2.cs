@@ -18,7 +18,7 @@ namespace lornelix.Data
 		protected readonly long PeriodTicks;
 	    [DataMember(Name = "IntervalEnd")] protected DateTimeOffset intervalEndField;
 	    /// <summary>
-	    /// Cached once in the constructor from the end, the same value Equals compares. Not
+	    /// Cached in the constructor and after deserialization from the end, the same value Equals compares. Not
 	    /// serialized.
 	    /// </summary>
 	    protected int hashCode;
@@ -28,6 +28,12 @@ namespace lornelix.Data
 		/// </summary>
 		private Interval()
 		{
+		}
+
+		[OnDeserialized]
+		private void OnDeserializedSetHash(StreamingContext context)
+		{
+			hashCode = intervalEndField.GetHashCode();
 		}
 
         /// <summary>
