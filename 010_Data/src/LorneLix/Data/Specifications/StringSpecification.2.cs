@@ -260,10 +260,30 @@ namespace lornelix.Data.Specifications
 
         protected override Expression<Func<string, bool>> BuildPredicate()
         {
-            // Compiled once per predicate build. The resulting lambda captures the delegate and
-            // the comparison value.
-            var compiledComparisonExpression = ComparisonOperator.ComparisonExpression.Compile();
-            return s => compiledComparisonExpression(s, ComparisonValue);
+            // The operator expression body is inlined, with its parameters replaced by the
+            // candidate and the comparison value, so the resulting tree holds translatable nodes.
+            var comparisonExpression = ComparisonOperator.ComparisonExpression;
+            var candidate = Expression.Parameter(typeof(string), "s");
+            var body = new ParameterReplacer(comparisonExpression.Parameters[0], candidate).Visit(comparisonExpression.Body);
+            body = new ParameterReplacer(comparisonExpression.Parameters[1], Expression.Constant(ComparisonValue, typeof(string))).Visit(body);
+            return Expression.Lambda<Func<string, bool>>(body, candidate);
+        }
+
+        private sealed class ParameterReplacer : ExpressionVisitor
+        {
+            private readonly ParameterExpression parameter;
+            private readonly Expression replacement;
+
+            public ParameterReplacer(ParameterExpression parameter, Expression replacement)
+            {
+                this.parameter = parameter;
+                this.replacement = replacement;
+            }
+
+            protected override Expression VisitParameter(ParameterExpression node)
+            {
+                return node == parameter ? replacement : base.VisitParameter(node);
+            }
         }
     }
 }

@@ -27,14 +27,33 @@ namespace LorneLix.Data.Specifications
         { }
 
         /// <summary>
-        /// The operator expression is compiled into a delegate and then invoked inside the lambda.
-        /// This works in memory, but the resulting tree holds an opaque delegate rather than
-        /// translatable nodes.
+        /// The operator expression body is inlined, with its parameters replaced by the candidate
+        /// and the comparison value, so the resulting tree holds translatable nodes.
         /// </summary>
         protected override Expression<Func<string, bool>> BuildPredicate()
         {
-            var compiledComparisonExpression = this.ComparisonOperator.ComparisonExpression.Compile();
-            return s => compiledComparisonExpression(s, this.ComparisonValue);
+            var comparisonExpression = this.ComparisonOperator.ComparisonExpression;
+            var candidate = Expression.Parameter(typeof(string), "s");
+            var body = new ParameterReplacer(comparisonExpression.Parameters[0], candidate).Visit(comparisonExpression.Body);
+            body = new ParameterReplacer(comparisonExpression.Parameters[1], Expression.Constant(this.ComparisonValue, typeof(string))).Visit(body);
+            return Expression.Lambda<Func<string, bool>>(body, candidate);
+        }
+
+        private sealed class ParameterReplacer : ExpressionVisitor
+        {
+            private readonly ParameterExpression parameter;
+            private readonly Expression replacement;
+
+            public ParameterReplacer(ParameterExpression parameter, Expression replacement)
+            {
+                this.parameter = parameter;
+                this.replacement = replacement;
+            }
+
+            protected override Expression VisitParameter(ParameterExpression node)
+            {
+                return node == parameter ? replacement : base.VisitParameter(node);
+            }
         }
 
         #region IEquatable<StringSpecification>
