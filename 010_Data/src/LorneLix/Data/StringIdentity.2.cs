@@ -97,7 +97,7 @@ namespace lornelix.Data
 		/// </returns>
 		public override int GetHashCode()
 		{
-			return hashCodeField;
+			return hashCodeField != 0 ? hashCodeField : (idField == null ? 0 : idField.GetHashCode());
 		}
 
 		/// <summary>
