@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using LorneLix.Data;
 using Xunit;
 
@@ -96,6 +98,12 @@ namespace LorneLix.Tests.Data
             Assert.Equal(new[] { "NSW1", "SA1", "VIC1" }, regions.OrderBy(r => r).Select(r => (string)r));
             Assert.Empty(regions[0].Aliases);
             Assert.Throws<ArgumentNullException>(() => new Region("QLD1", null));
+
+            var serializer = new DataContractSerializer(typeof(Region));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, south);
+            stream.Position = 0;
+            Assert.Equal(south.GetHashCode(), serializer.ReadObject(stream).GetHashCode());
         }
 
         private sealed class UnitSlot : IdentityWithInterval<int, FiveMinuteInterval>
@@ -105,6 +113,7 @@ namespace LorneLix.Tests.Data
             }
         }
 
+        [DataContract]
         private sealed class Region : StringIdentity
         {
             public Region(string id, string name) : base(id, name)

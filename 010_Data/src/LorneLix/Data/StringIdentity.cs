@@ -72,7 +72,7 @@ namespace LorneLix.Data
 
         public override int GetHashCode()
         {
-            return this.hashCodeField;
+            return this.idField == null ? 0 : this.idField.GetHashCode();
         }
 
         public override bool Equals(Object obj)
