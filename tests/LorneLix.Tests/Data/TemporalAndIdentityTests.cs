@@ -28,6 +28,8 @@ namespace LorneLix.Tests.Data
             Assert.Equal(1m, DecimalTemporalValueHelper.DeltaPercentage(TemporalValue<decimal>.Empty, values.Current));
             Assert.Equal(5m, NullableDecimalTemporalValueHelper.Delta(new TemporalValue<decimal?>(Day(1, 1), null), new TemporalValue<decimal?>(Day(1, 2), 5m)));
             Assert.NotEqual(TemporalValue<decimal>.Empty, new TemporalValue<decimal>(default(DateTimeOffset), 0m));
+            Assert.Equal(new TemporalValue<string>(Day(1, 1), null), new TemporalValue<string>(Day(1, 1), null));
+            Assert.Contains(TemporalValue<string>.Empty, new HashSet<TemporalValue<string>> { TemporalValue<string>.Empty });
 
             var sorted = new[] { values.Previous, TemporalValue<decimal>.Empty, values.Current }
                 .OrderBy(v => v, new TemporalValueDateDescendingComparer<decimal>()).ToList();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace LorneLix.Data
 {
@@ -68,8 +69,8 @@ namespace LorneLix.Data
             // Uses DateTimeOffset.Equals, which compares instants only, so different offsets for
             // the same moment are equal. TemporalContext instead compares exactly.
             if(!a.Time.Equals(b.Time)) return false;
-            // A null Value in either instance throws here, because Equals is called on a.Value.
-            if(!a.Value.Equals(b.Value)) return false;
+            // A null Value in either instance is compared without throwing.
+            if(!EqualityComparer<T>.Default.Equals(a.Value, b.Value)) return false;
 
             return true;
         }
@@ -81,8 +82,8 @@ namespace LorneLix.Data
 
         public override int GetHashCode()
         {
-            // A null Value throws here, and that includes Empty when T is a reference type.
-            return Time.GetHashCode() ^ Value.GetHashCode();
+            // A null Value hashes as zero, and that includes Empty when T is a reference type.
+            return Time.GetHashCode() ^ EqualityComparer<T>.Default.GetHashCode(Value);
         }
 
         public override String ToString()
