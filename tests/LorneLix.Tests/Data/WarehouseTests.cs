@@ -91,6 +91,22 @@ namespace LorneLix.Tests.Data
             Assert.Equal(2, listener.Saved.Count);
         }
 
+        [Fact]
+        public void ReflectiveResolverRoundTripsARenamedContract()
+        {
+            var resolver = new ReflectiveDataContractResolver(typeof(WarehouseTests).Assembly);
+            var serializer = new DataContractSerializer(typeof(object), null, int.MaxValue, false, false, null, resolver);
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, new Tagged());
+            stream.Position = 0;
+            Assert.IsType<Tagged>(serializer.ReadObject(stream));
+        }
+
+        [DataContract(Name = "Tag")]
+        public sealed class Tagged
+        {
+        }
+
         [DataContract]
         public sealed class Profile : IWarehouseable
         {

@@ -69,10 +69,9 @@ namespace LorneLix.Data.Warehouse
 
         public override bool TryResolveType(Type type, Type declaredType, DataContractResolver knownTypeResolver, out XmlDictionaryString typeName, out XmlDictionaryString typeNamespace)
         {
-            // This matches on the clean name only, ignoring namespace, so two contracts with the
-            // same name resolve to whichever was scanned first.
+            // This matches on the type itself, using the generic type definition for generic types.
             var match = _attributeInfoList.FirstOrDefault(
-                i => i.Name == DataContractAttributeInfo.GetCleanTypeName(type));
+                i => i.Type == (type.IsGenericType ? type.GetGenericTypeDefinition() : type));
 
             if (match.IsNotNull())
             {
