@@ -337,17 +337,36 @@ namespace LorneLix.Data.Warehouse
                 return false;
             }
 
-            DeleteItemInternal(toSave, directory);
-
             string filePath = Path.Combine(directory, GetFileNameFromItem(toSave));
+
+            byte[] serialized;
+            try
+            {
+                using (var memoryStream = new MemoryStream())
+                {
+                    new NetDataContractSerializer().Serialize(memoryStream, toSave);
+                    serialized = memoryStream.ToArray();
+                }
+            }
+            catch (Exception ex)
+            {
+                GLog.Warning(ex,
+                                "[{0}] occurred while saving [{1}] item [{2}] to [{3}].",
+                                ex.GetType().Name,
+                                typeof(T).GetFriendlyName(),
+                                GetIdentifierForItem(toSave),
+                                filePath);
+                return false;
+            }
+
+            DeleteItemInternal(toSave, directory);
             try
             {
                 using (var fileStream = new FileStream(filePath, FileMode.Create))
                 {
                     try
                     {
-                        var serializer = new NetDataContractSerializer();
-                        serializer.Serialize(fileStream, toSave);
+                        fileStream.Write(serialized, 0, serialized.Length);
                         GLog.Info("Saved [{0}] item [{1}] to [{2}].",
                                         typeof(T).GetFriendlyName(),
                                         GetIdentifierForItem(toSave),
