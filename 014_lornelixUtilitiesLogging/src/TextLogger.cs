@@ -408,6 +408,10 @@ namespace lornelix.Utilities.Logging
             {
                 WriteLineToLogFile(string.Format("{0} Clean up thread being aborted, probably took too long. Started: {1}.", LogEntryAffix, _LastCleanUpStarted));
             }
+            catch (Exception)
+            {
+                // A failed clean-up must not end the process; the next message starts another check.
+            }
             finally
             {
                 // Resetting the flag in finally lets the next message start a new clean-up even
@@ -586,7 +590,7 @@ namespace lornelix.Utilities.Logging
             {
                 //Read from one log file
                 string log;
-                using (var sr = File.OpenText(FullPathToLogFile))
+                using (var sr = new StreamReader(new FileStream(FullPathToLogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
                     log = sr.ReadToEnd();
                 }
