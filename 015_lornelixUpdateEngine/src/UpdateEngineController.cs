@@ -29,6 +29,10 @@ namespace lornelix.UpdateEngine {
         public void Start(IUpdater theOnlyPlugin, string applicationName, IWin32Window parent) {
             lock (this) {
                 _logger.Information("UpdateEngineController.Start called. Checking to see if already started.");
+                if (_Started) {
+                    _logger.Verbose("Already started, no action.");
+                    return;
+                }
                 _logger.Information("Checking for Mutex '{ApplicationName}'", applicationName);
                 // The Global\ prefix makes the name visible across every session on the machine,
                 // so a second copy run under any user fails here. Ownership is taken only when the

@@ -19,7 +19,9 @@ namespace LorneLix.Tests.UpdateEngine
                 controller.UpdateEngineControllerStarted += (s, e) => events.Add("Started " + controller.Started);
                 controller.UpdateEngineControllerStopped += (s, e) => events.Add("Stopped " + controller.Started);
 
-                controller.Start(updater, UniqueName(), null);
+                var name = UniqueName();
+                controller.Start(updater, name, null);
+                controller.Start(updater, name, null);
                 Assert.True(controller.Started);
                 Assert.Equal(new[] { "AcquireConfiguration", "LoadSettings", "Start" }, updater.Calls);
 
