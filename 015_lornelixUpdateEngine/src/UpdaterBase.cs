@@ -313,7 +313,7 @@ namespace lornelix.UpdateEngine {
         /// </summary>
         public override bool Equals(object obj) {
             // Two different types are NOT equal.
-            if (obj.GetType() != GetType()) {
+            if (obj == null || obj.GetType() != GetType()) {
                 return false;
             }
 
@@ -330,7 +330,7 @@ namespace lornelix.UpdateEngine {
         /// Equality uses the Equals of the left operand.
         /// </summary>
         public static bool operator ==(UpdaterBase updaterBase1, UpdaterBase updaterBase2) {
-            return updaterBase1.Equals(updaterBase2);
+            return ReferenceEquals(updaterBase1, null) ? ReferenceEquals(updaterBase2, null) : updaterBase1.Equals(updaterBase2);
         }
 
         public static bool operator !=(UpdaterBase updaterBase1, UpdaterBase updaterBase2) {
