@@ -127,8 +127,8 @@ namespace lornelix.UpdateEngine.DataService
         {
             var destFullPath = Path.Combine(destinationFolder, FileName);
             // Without this check the same path would be deleted below and the file lost. The
-            // comparison is exact, so case or separator differences count as different paths.
-            if (destFullPath == FilePath) return; // already there
+            // comparison uses full paths and ignores case, so relative or case-variant forms match.
+            if (string.Equals(Path.GetFullPath(destFullPath), Path.GetFullPath(FilePath), StringComparison.OrdinalIgnoreCase)) return; // already there
 
             // File.Move throws when the destination exists, so any file of that name is removed
             // first.
