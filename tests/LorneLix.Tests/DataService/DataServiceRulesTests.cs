@@ -47,6 +47,7 @@ namespace LorneLix.Tests.DataService
             using (var downloader = NewDownloader(TimeSpan.Zero, TimeSpan.Zero))
             {
                 Assert.Equal("2024060100000000", downloader.GetIndexRequest(B).LastOrderIdentifier);
+                Assert.Null(downloader.GetIndexRequest("http://c.example/DataService.asmx").LastOrderIdentifier);
                 Assert.False(downloader.NeedsToCheckNextServer(A));
             }
         }
@@ -95,6 +96,22 @@ namespace LorneLix.Tests.DataService
                 Assert.Equal("Prices_2024050109000000.xml", verify.Files.Single().Name);
                 Assert.Equal(2, downloader.GetVerifyRequest(A, 5).Files.Count);
                 Assert.Equal(0, downloader.GetVerifyRequest(alias, 5).Files.Count);
+            }
+
+            // Pending hosts keep their ids; a new index's host that clashes with one gets an id no host has.
+            using (var downloader = NewDownloader(TimeSpan.Zero, TimeSpan.Zero))
+            {
+                downloader.DownloadFiles(A, set);
+                var next = (DataFileSet)set.Copy();
+                next.Host.Single().Address = "other.example";
+                var third = next.Host.NewHostRow();
+                third.DataFileTypeRow = next.DataFileType.Single();
+                (third.Host_Id, third.Scheme, third.Address, third.Port, third.Path) = (1, "http", "third.example", 80, "/");
+                next.Host.AddHostRow(third);
+                downloader.DownloadFiles(A, next);
+                var pending = downloader.State.PendingDownloadFileCollection;
+                Assert.Equal(new[] { "0 files.example", "1 third.example", "2 other.example" }, pending.Host.Select(h => h.Host_Id + " " + h.Address).OrderBy(h => h));
+                Assert.Equal(new[] { "files.example", "files.example", "other.example", "other.example" }, pending.Files.Select(f => f.HostRow.Address).OrderBy(a => a));
             }
         }
 

@@ -462,8 +462,9 @@ namespace lornelix.UpdateEngine.DataService.Processes.Downloaders
         {
             var result = State
                 .LastGoodIdentifiers
+                .Where(l => l.MatchesUri(dataServiceUri))
                 .DefaultIfEmpty(new DataServiceState(dataServiceUri))
-                .Single(l => l.MatchesUri(dataServiceUri));
+                .Single();
             return result;
         }
 
@@ -560,7 +561,7 @@ namespace lornelix.UpdateEngine.DataService.Processes.Downloaders
                 {
                     if (matchedRow.FileType != row.FileType || matchedRow.Url != row.Url)
                     {
-                        row.DataFileType_Id = baseline.DataFileType.Cast<DataFileSet.DataFileTypeRow>().Max(r => r.DataFileType_Id) + 1;
+                        row.DataFileType_Id = Math.Max(baseline.DataFileType.Cast<DataFileSet.DataFileTypeRow>().Max(r => r.DataFileType_Id), dataFileSet2.DataFileType.Cast<DataFileSet.DataFileTypeRow>().Max(r => r.DataFileType_Id)) + 1;
                     }
                 }
             }
@@ -572,7 +573,7 @@ namespace lornelix.UpdateEngine.DataService.Processes.Downloaders
                 {
                     if (matchedRow.Scheme != row.Scheme || matchedRow.Address != row.Address || matchedRow.Path != row.Path)
                     {
-                        row.Host_Id = baseline.Host.Cast<DataFileSet.HostRow>().Max(r => r.Host_Id) + 1;
+                        row.Host_Id = Math.Max(baseline.Host.Cast<DataFileSet.HostRow>().Max(r => r.Host_Id), dataFileSet2.Host.Cast<DataFileSet.HostRow>().Max(r => r.Host_Id)) + 1;
                     }
                 }
             }
@@ -650,7 +651,10 @@ namespace lornelix.UpdateEngine.DataService.Processes.Downloaders
                         backoff++;
                     }
 
-                    dataFile.LocalFileName = localPath;
+                    lock (this)
+                    {
+                        dataFile.LocalFileName = localPath;
+                    }
                 }
                 OnDownloadComplete(dataFile);
                 return true;
