@@ -57,11 +57,11 @@ namespace LorneLix.Caching
       {
         var hash = baseline.GetHashCode();
         // fast path
-        LinkedList<WeakReference> var;
+        LinkedList<WeakReference> bucket;
         lock (s_Lock)
-        if (references.TryGetValue(hash, out var))
+        if (references.TryGetValue(hash, out bucket))
         {
-          var node = var.First;
+          var node = bucket.First;
           while (node != null)
           {
             var w = node.Value;
@@ -74,11 +74,11 @@ namespace LorneLix.Caching
             if (outdated)
             {
               // Dead nodes are unlinked under the bucket's own lock as well as s_Lock.
-              lock (var)
+              lock (bucket)
               {
                 var removingNode = node;
                 node = node.Next;
-                var.Remove(removingNode);
+                bucket.Remove(removingNode);
               }
             }
             else
@@ -90,9 +90,9 @@ namespace LorneLix.Caching
         {
           // The lookup is repeated under s_Lock because another thread may have added an equal
           // instance since the fast pass released the lock.
-          if (references.TryGetValue(hash, out var))
+          if (references.TryGetValue(hash, out bucket))
           {
-            var node = var.First;
+            var node = bucket.First;
             while (node != null)
             {
               var w = node.Value;
@@ -107,25 +107,25 @@ namespace LorneLix.Caching
                 outdated = true;
               if (outdated)
               {
-                lock (var)
+                lock (bucket)
                 {
                   var removingNode = node;
                   node = node.Next;
-                  var.Remove(removingNode);
+                  bucket.Remove(removingNode);
                 }
               }
               else
                 node = node.Next;
             }
             // New entries go to the front, so recently interned values are found first.
-            var.AddFirst(new WeakReference(baseline));
+            bucket.AddFirst(new WeakReference(baseline));
             return baseline;
           }
           else
           {
-            var = new LinkedList<WeakReference>();
-            references.Add(hash, var);
-            var.AddFirst(new WeakReference(baseline));
+            bucket = new LinkedList<WeakReference>();
+            references.Add(hash, bucket);
+            bucket.AddFirst(new WeakReference(baseline));
             return baseline;
           }
         }
@@ -159,11 +159,11 @@ namespace LorneLix.Caching
       {
         var hash = equalityComparer.GetProxyHashCode(proxy);
         // fast path
-        LinkedList<WeakReference> var;
+        LinkedList<WeakReference> bucket;
         lock (s_Lock)
-        if (references.TryGetValue(hash, out var))
+        if (references.TryGetValue(hash, out bucket))
         {
-          var node = var.First;
+          var node = bucket.First;
           while (node != null)
           {
             var w = node.Value;
@@ -178,11 +178,11 @@ namespace LorneLix.Caching
               outdated = true;
             if (outdated)
             {
-              lock (var)
+              lock (bucket)
               {
                 var removingNode = node;
                 node = node.Next;
-                var.Remove(removingNode);
+                bucket.Remove(removingNode);
               }
             }
             else
@@ -192,9 +192,9 @@ namespace LorneLix.Caching
         // slow path
         lock (s_Lock)
         {
-          if (references.TryGetValue(hash, out var))
+          if (references.TryGetValue(hash, out bucket))
           {
-            var node = var.First;
+            var node = bucket.First;
             while (node != null)
             {
               var w = node.Value;
@@ -206,11 +206,11 @@ namespace LorneLix.Caching
                 return target;
               if (outdated)
               {
-                lock (var)
+                lock (bucket)
                 {
                   var removingNode = node;
                   node = node.Next;
-                  var.Remove(removingNode);
+                  bucket.Remove(removingNode);
                 }
               }
               else
@@ -245,9 +245,9 @@ namespace LorneLix.Caching
           var removingList = new List<int>(references.Count / 4 + 1);
           foreach (var pair in references)
           {
-            var var = pair.Value;
-            ReleaseCollectedNodes(var);
-            if (var.Count == 0)
+            var bucket = pair.Value;
+            ReleaseCollectedNodes(bucket);
+            if (bucket.Count == 0)
               removingList.Add(pair.Key);
           }
           foreach (var key in removingList)
@@ -274,12 +274,12 @@ namespace LorneLix.Caching
     {
       get
       {
-        List<object> @object;
+        List<object> targets;
         lock (s_Lock)
         {
-          @object = references.Values.SelectMany(v => v).Select(x => x.Target).ToList();
+          targets = references.Values.SelectMany(v => v).Select(x => x.Target).ToList();
         }
-        return @object.Where(t => t is not null).Cast<T>();
+        return targets.Where(t => t is not null).Cast<T>();
       }
     }
     private static void ReleaseCollectedNodes(LinkedList<WeakReference> list)
@@ -400,11 +400,11 @@ namespace LorneLix.Caching
       {
         var hash = baseline.GetHashCode();
         // fast path
-        LinkedList<WeakReference> var;
+        LinkedList<WeakReference> bucket;
         lock (s_Lock)
-        if (references.TryGetValue(hash, out var))
+        if (references.TryGetValue(hash, out bucket))
         {
-          var node = var.First;
+          var node = bucket.First;
           while (node != null)
           {
             var w = node.Value;
@@ -418,7 +418,7 @@ namespace LorneLix.Caching
             {
               var removingNode = node;
               node = node.Next;
-              var.Remove(removingNode);
+              bucket.Remove(removingNode);
             }
             else
               node = node.Next;
@@ -427,9 +427,9 @@ namespace LorneLix.Caching
         // slow path
         lock (s_Lock)
         {
-          if (references.TryGetValue(hash, out var))
+          if (references.TryGetValue(hash, out bucket))
           {
-            var node = var.First;
+            var node = bucket.First;
             while (node != null)
             {
               var w = node.Value;
@@ -443,19 +443,19 @@ namespace LorneLix.Caching
               {
                 var removingNode = node;
                 node = node.Next;
-                var.Remove(removingNode);
+                bucket.Remove(removingNode);
               }
               else
                 node = node.Next;
             }
-            var.AddFirst(new WeakReference(baseline));
+            bucket.AddFirst(new WeakReference(baseline));
             return baseline;
           }
           else
           {
-            var = new LinkedList<WeakReference>();
-            references.Add(hash, var);
-            var.AddFirst(new WeakReference(baseline));
+            bucket = new LinkedList<WeakReference>();
+            references.Add(hash, bucket);
+            bucket.AddFirst(new WeakReference(baseline));
             return baseline;
           }
         }
@@ -485,9 +485,9 @@ namespace LorneLix.Caching
           var removingList = new List<int>(references.Count / 4 + 1);
           foreach (var pair in references)
           {
-            var var = pair.Value;
-            ReleaseCollectedNodes(var);
-            if (var.Count == 0)
+            var bucket = pair.Value;
+            ReleaseCollectedNodes(bucket);
+            if (bucket.Count == 0)
               removingList.Add(pair.Key);
           }
           foreach (var key in removingList)
