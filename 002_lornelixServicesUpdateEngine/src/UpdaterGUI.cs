@@ -687,28 +687,28 @@ namespace lornelix.Services.UpdateEngine
                 return;
             }
 
-            var ccp = _UpdateEngine.updaterPlugins;
-            if (ccp != null)
+            var plugins = _UpdateEngine.updaterPlugins;
+            if (plugins != null)
             {
-                for (int i = 0; i < ccp.Count; i++)
+                for (int i = 0; i < plugins.Count; i++)
                 {
                     try
                     {
-                        var mydata = (IUpdater)ccp[i];
-                        Type type = mydata.InterfaceType;
+                        var plugin = (IUpdater)plugins[i];
+                        Type type = plugin.InterfaceType;
                         Assembly asm = Assembly.GetAssembly(type);
                         // The control type comes from the plugin's own assembly and must have a
                         // public parameterless constructor; if CreateInstance returns null the
                         // plugin gets no tab.
-                        var ccpControls = (UpdaterInterface)asm.CreateInstance(type.FullName);
-                        if (ccpControls != null)
+                        var pluginInterface = (UpdaterInterface)asm.CreateInstance(type.FullName);
+                        if (pluginInterface != null)
                         {
-                            var page = new TabPage(mydata.Name);
+                            var page = new TabPage(plugin.Name);
                             tabControl1.TabPages.Add(page);
 
-                            ccpControls.AddSubscribtion(mydata);
-                            ccpControls.Dock = DockStyle.Fill;
-                            page.Controls.Add(ccpControls);
+                            pluginInterface.AddSubscribtion(plugin);
+                            pluginInterface.Dock = DockStyle.Fill;
+                            page.Controls.Add(pluginInterface);
                         }
                     }
                     catch (Exception ex)

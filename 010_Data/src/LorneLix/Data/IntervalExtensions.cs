@@ -18,25 +18,25 @@ namespace LorneLix.Data
                 throw new System.ArgumentNullException(nameof(interval));
             }
 
-            IEnumerable<TInterval> ree;
+            IEnumerable<TInterval> slots;
             if (countBackward > 0)
             {
                 // Walking backward gives nearest first, so Reverse restores time order.
-                ree = interval.PreviousAsEnumerable().Take(countBackward).Reverse();
+                slots = interval.PreviousAsEnumerable().Take(countBackward).Reverse();
             }
             else
             {
-                ree = Enumerable.Empty<TInterval>();
+                slots = Enumerable.Empty<TInterval>();
             }
 
-            ree = ree.Concat(Enumerable.Repeat(interval, 1));
+            slots = slots.Concat(Enumerable.Repeat(interval, 1));
 
             if (countForward > 0)
             {
-                ree = ree.Concat(interval.NextAsEnumerable().Take(countForward));
+                slots = slots.Concat(interval.NextAsEnumerable().Take(countForward));
             }
 
-            return ree;
+            return slots;
         }
 
         /// <summary>

@@ -87,8 +87,8 @@ namespace LorneLix.Net.Http
                 {
                     using (MemoryStream objStream = new MemoryStream())
                     {
-                        var str = Encoding.UTF8.GetBytes(fixedSettingsString);
-                        objStream.Write(str, 0, str.Length);
+                        var settingsBytes = Encoding.UTF8.GetBytes(fixedSettingsString);
+                        objStream.Write(settingsBytes, 0, settingsBytes.Length);
                         objStream.Position = 0;
 
                         SoapFormatter formatter = new SoapFormatter();

@@ -182,14 +182,14 @@ namespace LorneLix.Core.Extensions.IO
         public static T[] ReadArray<T>(this BinaryReader binaryReader, Func<BinaryReader, T> readSingleItem)
         {
             uint count = binaryReader.ReadCollectionLength();
-            var Itemss = new List<T>();
+            var items = new List<T>();
 
             for (int i = 0; i < count; i++)
             {
-                Itemss.Add(readSingleItem(binaryReader));
+                items.Add(readSingleItem(binaryReader));
             }
 
-            return Itemss.ToArray();
+            return items.ToArray();
         }
 
         /// <summary>
@@ -201,14 +201,14 @@ namespace LorneLix.Core.Extensions.IO
             uint count = binaryReader.ReadCollectionLength();
 
             preProcess?.Invoke(count);
-            var Itemss = new List<T>();
+            var items = new List<T>();
 
             for (int i = 0; i < count; i++)
             {
-                Itemss.Add(readSingleItem(binaryReader));
+                items.Add(readSingleItem(binaryReader));
             }
 
-            return Itemss.ToArray();
+            return items.ToArray();
         }
 
         /// <summary>
