@@ -28,9 +28,7 @@ namespace LorneLix.Collections
 
         protected override TKey GetKeyForItem(TItem item)
         {
-            var key = this.GetKeyForItemImplementation(item);
-            
-            return key;
+            return this.GetKeyForItemImplementation(item);
         }
 
         public bool TryGetValue(TKey key, out TItem item)
@@ -81,8 +79,7 @@ namespace LorneLix.Collections
             {
                 try
                 {
-                    var item = base[key];
-                    return item;
+                    return base[key];
                 }
                 catch (Exception ex)
                 {

@@ -320,7 +320,7 @@ namespace LorneLix.Collections
             // the preceding even slot makes an exact hit always report the range start. Example:
             // keys [5,5,8,9] and key 5 may find index 1, and 0 is returned.
             if (index >= 0 && index % 2 == 1 && comparer.Compare(key, keys[index - 1]) == 0)
-                return index = index - 1;
+                return index - 1;
 
             return index;
         }

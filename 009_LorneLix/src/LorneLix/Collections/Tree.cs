@@ -113,8 +113,7 @@ namespace LorneLix.Collections
             }
             else
             {
-                var success = node2.TryAdd(key2, item);
-                return success;
+                return node2.TryAdd(key2, item);
             }
         }
         public bool TryAdd((TKeyPart1, TKeyPart2) key, TData item) => TryAdd(key.Item1, key.Item2, item);

@@ -82,8 +82,7 @@ namespace LorneLix.Data
 
         public override string ToString()
         {
-            string ret = IntervalEnd.ToString("o");
-            return ret;
+            return IntervalEnd.ToString("o");
         }
 
         public override bool Equals(object obj)

@@ -18,21 +18,17 @@ namespace LorneLix.Data
         {
             // Counts slots strictly before end, then adds 2 for start and end, so it never
             // finishes if end is never reached.
-            var ret = this.NextAsEnumerable(start).TakeWhile(i => !_equalityComparer.Equals(i, end)).Count() + 2;
-
-            return ret;
+            return this.NextAsEnumerable(start).TakeWhile(i => !_equalityComparer.Equals(i, end)).Count() + 2;
         }
 
         public TInterval GetNext(TInterval current)
         {
-            var next = current.Next();
-            return next;
+            return current.Next();
         }
 
         public TInterval GetPrevious(TInterval current)
         {
-            var previous = current.Previous();
-            return previous;
+            return current.Previous();
         }
     }
 }

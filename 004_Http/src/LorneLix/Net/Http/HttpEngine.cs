@@ -388,7 +388,7 @@ namespace LorneLix.Net.Http
                                     transferredBytes += read;
                                     if (httpProgress != null)
                                     {
-                                        httpProgress(new HttpProgressEventArgs((long)transferredBytes, totalBytes));
+                                        httpProgress(new HttpProgressEventArgs(transferredBytes, totalBytes));
                                     }
                                 }
                             }
@@ -692,8 +692,7 @@ namespace LorneLix.Net.Http
 
         public static HttpWebRequest GetHttpWebRequest(Uri uri)
         {
-            var hwr = CreateGetRequest(uri);
-            return hwr;
+            return CreateGetRequest(uri);
         }
 
         public static WebClient GetWebClient()

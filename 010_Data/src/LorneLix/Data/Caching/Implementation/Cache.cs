@@ -41,9 +41,7 @@ namespace LorneLix.Data.Caching.Implementation
     {
       lock (InternalCache)
       {
-        bool found = InternalCache.TryGetValue(key, out item);
-
-        return found;
+        return InternalCache.TryGetValue(key, out item);
       }
     }
 
