@@ -50,14 +50,14 @@ namespace LorneLix.Core.Types
 
             if (bits[2] != 0) //third int is 0 for <18 digits
             {
-                throw new ArgumentOutOfRangeException(nameof(value), $"value must have precission of {18} or less");
+                throw new ArgumentOutOfRangeException(nameof(value), $"value must have precission of {MaxPrecision} or less");
             }
             byte scale = (byte) ((bits[3] >> 16) & 0x7F); //fourth int contains sign flag and scale
             // This tests the stored scale, not the value, so 1.5000000m (scale 7) is rejected
             // although it equals 1.5m.
-            if (scale > 6)
+            if (scale > MaxScale)
             {
-                throw new ArgumentOutOfRangeException($"{nameof(Decimal_18_6)} does not support scale greater than {6}");
+                throw new ArgumentOutOfRangeException($"{nameof(Decimal_18_6)} does not support scale greater than {MaxScale}");
             }
 
             // The range checks run before the multiply so the product stays within

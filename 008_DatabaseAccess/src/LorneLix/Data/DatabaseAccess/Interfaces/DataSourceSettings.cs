@@ -30,7 +30,7 @@ namespace LorneLix.Data.DatabaseAccess.Interfaces
 				this.DatabaseTypeConnString = dbTypeConnString;
 
 				// Both sub-items must exist before the handlers below run, because they write
-				// SubItems[1] and SubItems[2].
+				// the status and connection string columns.
 				this.SubItems.Add( string.Empty );
 				this.SubItems.Add( string.Empty );
 
@@ -123,12 +123,12 @@ namespace LorneLix.Data.DatabaseAccess.Interfaces
 
 			private void UpdateStatusColumn()
 			{
-				this.SubItems[1].Text = this.DatabaseTypeConnString.Status.ToString();
+				this.SubItems[StatusColumnIndex].Text = this.DatabaseTypeConnString.Status.ToString();
 			}
 
 			private void UpdateConnStringColumn()
 			{
-				this.SubItems[2].Text = this.DatabaseTypeConnString.GetSafeConnectionString();
+				this.SubItems[ConnectionStringColumnIndex].Text = this.DatabaseTypeConnString.GetSafeConnectionString();
 			}
 
 			private void UpdateText()
