@@ -1344,10 +1344,6 @@ namespace LorneLix.Data.DatabaseAccess
                 DataAdapterId = dataAdapterId;
 
                 DataAdapter = dataAdapter;
-                // Batching is set up before the adapter lock is taken. If the constructor throws
-                // after this, the settings are not restored, because DisposeManagedResources never
-                // runs for a half-built operation.
-                rowSourcesToRollback = EnableBatching(dataAdapter);
 
                 try
                 {
@@ -1357,6 +1353,10 @@ namespace LorneLix.Data.DatabaseAccess
                     // nested BeginDataOperation, is not blocked. The matching Monitor.Exit is in
                     // DisposeManagedResources, or in the catch below if construction fails.
                     Monitor.Enter(DataAdapter);
+                    // Batching changes the shared commands, so it is set up under the adapter
+                    // lock. If the constructor throws after this, the settings are not restored,
+                    // because DisposeManagedResources never runs for a half-built operation.
+                    rowSourcesToRollback = EnableBatching(dataAdapter);
 
                     CancellationRegistration = cancellationRegistration;
                     CancellationToken = cancellationToken;
