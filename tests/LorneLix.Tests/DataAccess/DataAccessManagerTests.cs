@@ -149,6 +149,11 @@ namespace LorneLix.Tests.DataAccess
             Assert.Equal(day.AddDays(1), read.Select("Id = 'c'")[0]["Updated"]);
 
             Assert.Throws<DataAdapterNotFoundException>(() => DataAccessManager.ReadData("Nothing", read));
+            // A failed delete, and a failed read inside an operation, reach the caller.
+            Scalar(good, "DROP TABLE DataItems");
+            Assert.ThrowsAny<Exception>(() => DataAccessManager.DeleteData("DataItems", new System.Collections.Generic.Dictionary<string, object> { { "Id", "a" } }));
+            using (var operation = DataAccessManager.PrepareUpdate("DataItems", CancellationToken.None))
+                Assert.ThrowsAny<Exception>(() => DataAccessManager.ReadData(new DataTable(), null, operation));
             Source.Status = DataSourceStatus.Ignored;
             Assert.Throws<DataSourceIgnoredException>(() => DataAccessManager.UpdateData(again, "DataItems"));
         }

@@ -853,7 +853,7 @@ namespace lornelix.Data.DatabaseAccess {
 		/// <exception cref="DataAdapterNotFoundException">When there is no configured <see cref="DataSource" /> mapping for the <paramref name="dataAdapterId" />.</exception>
 		public static void ReadData(DataTable dataTable, IDictionary parameters, DatabaseType.DataOperation existingOperation) {
 			// Same rules as the dataAdapterId overloads, except the ID comes from the operation.
-			// Errors other than cancellation are logged and swallowed, with no rethrow option.
+			// Errors are logged and rethrown, so a failed read is not taken for an empty one.
 			lock (DataAccessManager.TheBigLock) {
 				string dataAdapterId = existingOperation.DataAdapterID;
 				DataSource dataSource = null;
@@ -884,6 +884,7 @@ namespace lornelix.Data.DatabaseAccess {
 					DatabaseType activeType = dataSource.ActiveDatabaseType;
 					GLog.Error(anyEx, "Error attempting to read DataAdapter with ID [{0}] from Connection [{1}].", dataAdapterId,
 					(activeType != null && activeType.ActiveConnString != null) ? activeType.ActiveConnString.GetSafeConnectionString() : null);
+					throw;
 				}
 			}
 		}
@@ -1084,14 +1085,15 @@ namespace lornelix.Data.DatabaseAccess {
 					throw new DataAdapterNotFoundException(string.Format("The DataAdapter with ID [{0}] does not have a mapping to a DataSource.", dataAdapterId), dataAdapterId);
 				}
 
-				// Delete errors are logged at Info level and swallowed, so callers cannot tell
-				// whether the rows were removed. An Ignored source is not checked for.
+				// Delete errors are logged at Info level and rethrown. An Ignored source is not
+				// checked for.
 				try {
 					dataSource.ActiveDatabaseType.DeleteData(dataAdapterId, parameters);
 				}
 				catch (Exception anyEx) {
 					DatabaseType activeType = dataSource.ActiveDatabaseType;
 					GLog.Info(anyEx, "Error while deleting {0} from {1}", dataAdapterId, (activeType != null && activeType.ActiveConnString != null) ? activeType.ActiveConnString.GetSafeConnectionString() : null);
+					throw;
 				}
 			}
 		}

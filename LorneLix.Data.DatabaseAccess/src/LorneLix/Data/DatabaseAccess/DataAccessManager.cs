@@ -808,15 +808,16 @@ namespace LorneLix.Data.DatabaseAccess
                 }
                 catch (OperationCanceledException oce)
                 {
-                    // Cancellation is always rethrown, while every other failure is only logged
-                    // and swallowed, so the caller cannot tell a failed read from an empty one.
                     _logger.Verbose(oce, "Operation was cancelled while attempting to read DataAdapter '{DataAdapterId}'", dataAdapterId);
                     throw;
                 }
                 catch (Exception e)
                 {
+                    // A failure is logged and rethrown, so the caller of the operation does not
+                    // take a failed read for an empty one.
                     string connString = ds.ActiveDatabaseType?.ActiveConnString?.GetSafeConnectionString();
                     _logger.Error(e, "Error attempting to read DataAdapter '{DataAdapterId}' from {ConnectionString}", dataAdapterId, connString);
+                    throw;
                 }
             }
         }
@@ -1009,7 +1010,7 @@ namespace LorneLix.Data.DatabaseAccess
                 try
                 {
                     // Deletes do not check for Ignored status, and every failure is logged as a
-                    // warning and swallowed.
+                    // warning and rethrown.
                     if (ds.ActiveDatabaseType != null)
                     {
                         ds.ActiveDatabaseType.DeleteData(dataAdapterId, parameters);
@@ -1023,6 +1024,7 @@ namespace LorneLix.Data.DatabaseAccess
                 {
                     string connString = ds.ActiveDatabaseType?.ActiveConnString?.GetSafeConnectionString();
                     _logger.Warning(e, "Error while deleting {0} from {1}", dataAdapterId, connString);
+                    throw;
                 }
             }
         }
