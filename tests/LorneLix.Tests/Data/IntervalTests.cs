@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using LorneLix.Data;
 using Xunit;
@@ -36,6 +37,8 @@ namespace LorneLix.Tests.Data
             Assert.Equal(Time(10, 9), OneMinuteInterval.FactoryInstance.GetNext(one).IntervalEnd);
             Assert.Equal(Time(10, 7), one.Previous().IntervalEnd);
             Assert.Equal(5, OneMinuteInterval.FactoryInstance.GetCountBetween(one, one.OffsetBy(5)));
+            var iterator = new IntervalIterator<OneMinuteInterval>(EqualityComparer<OneMinuteInterval>.Default);
+            Assert.Equal(new[] { 6, 1, 6 }, new[] { iterator.GetCountBetween(one, one.OffsetBy(5)), iterator.GetCountBetween(one, one), iterator.GetCountBetween(one.OffsetBy(5), one) });
             Assert.Equal(five, new FiveMinuteInterval(one));
 
             var day = DayInterval.Get(At);

@@ -16,9 +16,12 @@ namespace LorneLix.Data
 
         public int GetCountBetween(TInterval start, TInterval end)
         {
-            // Counts slots strictly before end, then adds 2 for start and end, so it never
-            // finishes if end is never reached.
-            return this.NextAsEnumerable(start).TakeWhile(i => !_equalityComparer.Equals(i, end)).Count() + 2;
+            // Counts both ends inclusively, like Iterator<T>: equal bounds give 1; otherwise the
+            // slots strictly between, walking toward end, plus 2 for start and end.
+            if (_equalityComparer.Equals(start, end))
+                return 1;
+            var slots = end.IntervalEnd < start.IntervalEnd ? this.PreviousAsEnumerable(start) : this.NextAsEnumerable(start);
+            return slots.TakeWhile(i => !_equalityComparer.Equals(i, end)).Count() + 2;
         }
 
         public TInterval GetNext(TInterval current)
