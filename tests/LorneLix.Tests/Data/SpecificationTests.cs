@@ -83,6 +83,7 @@ namespace LorneLix.Tests.Data
             grouped.Accept(second);
             Assert.Equal("(a OR b) AND NOT c", second.Expression);
             Assert.Equal(new[] { "abc", "abz", "xyz" }, Matches(grouped));
+            Assert.Equal(new[] { "Alto", "abz", "xyz" }, Matches(SpecificationBuilder.Build("b OR c AND (a OR c)", Terms())));
 
             var named = new Dictionary<string, ISpecification<string>> { { "alpha", Terms()["a"] }, { "notes", Terms()["c"] } };
             Assert.Equal(new[] { "Alto" }, Matches(SpecificationBuilder.Build("(alpha) AND notes", named)));

@@ -37,7 +37,11 @@ namespace LorneLix.Data.Specifications.Visitors
         /// are lifted before conjunctions can use them.
         /// </summary>
         static readonly Regex AndexpressionRegex = new Regex(@"(?<Left>[^\(\)\s]+) AND (?<Right>(?!NOT )[^\(\)\s]+)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
-        static readonly Regex orExpressionRegex = new Regex(@"(?<Left>[^\(\)\s]+) OR (?<Right>(?!NOT )[^\(\)\s]+)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+        /// <summary>
+        /// The right operand must not be the left operand of an AND still waiting on a bracketed
+        /// group, since AND binds first.
+        /// </summary>
+        static readonly Regex orExpressionRegex = new Regex(@"(?<Left>[^\(\)\s]+) OR (?<Right>(?!NOT )[^\(\)\s]+)(?![^\(\)\s]| AND )", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         /// <summary>
         /// Reduces the expression to a single key by repeatedly replacing the innermost NOT, AND
