@@ -1,4 +1,5 @@
 using System;
+using LorneLix.Notifications;
 
 namespace lornelix.Notifications
 {
