@@ -91,6 +91,35 @@ namespace LorneLix.Tests.Data
             Assert.Equal(2, listener.Saved.Count);
         }
 
+#pragma warning disable CS0618 // Warehouse is marked obsolete but is still the library's own type.
+        [Fact]
+        public void ObsoleteWarehouseLoadsItsOwnFilesAndRefusesOtherTypes()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "warehouse-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                var warehouse = new Warehouse<Holder>(folder);
+                var kept = new Holder { Id = Guid.NewGuid(), Name = "Kept", Extra = new Dictionary<string, decimal> { ["limit"] = 2.5m } };
+                Assert.True(warehouse.Save(kept));
+                Assert.True(warehouse.LoadById(kept.Id, out var loaded));
+                Assert.Equal(2.5m, ((Dictionary<string, decimal>)loaded.Extra)["limit"]);
+
+                // An item that holds a type from outside the allowed set is not built, and its file is moved aside.
+                var foreign = new Holder { Id = Guid.NewGuid(), Name = "Foreign", Extra = new System.Xml.XmlException("stored") };
+                Assert.True(warehouse.Save(foreign));
+                Assert.False(warehouse.LoadById(foreign.Id, out _));
+                Assert.True(File.Exists(Path.Combine(folder, "FailedToLoad", foreign.Id + "__Foreign.xml")));
+            }
+            finally
+            {
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+#pragma warning restore CS0618
+
         [Fact]
         public void ReflectiveResolverRoundTripsARenamedContract()
         {
@@ -118,6 +147,19 @@ namespace LorneLix.Tests.Data
 
             [DataMember]
             public decimal Limit { get; set; }
+        }
+
+        [DataContract]
+        public sealed class Holder : IWarehouseable
+        {
+            [DataMember]
+            public Guid Id { get; set; }
+
+            [DataMember]
+            public string Name { get; set; }
+
+            [DataMember]
+            public object Extra { get; set; }
         }
 
         private sealed class Listener

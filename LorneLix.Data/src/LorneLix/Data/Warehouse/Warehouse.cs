@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
 using LorneLix.Comparers;
 using LorneLix.Data.Specifications;
@@ -280,7 +281,7 @@ namespace LorneLix.Data.Warehouse
                     // Deserialize with most specific assembly
                     var deserializer = new AssemblyLocatorNetContractDeserializer(typeof(IDecimalComparisonOperator).Assembly);
                     Stream fixedStream = deserializer.FixStream(fileStream);
-                    loadedObject = new NetDataContractSerializer().Deserialize(fixedStream);
+                    loadedObject = new NetDataContractSerializer { Binder = new ItemBinder() }.Deserialize(fixedStream);
                 }
 
                 var loaded = loadedObject as T;
@@ -540,6 +541,48 @@ namespace LorneLix.Data.Warehouse
         {
             var args = new WarehouseNotificationEventArgs<T>(deleted);
             _deleted.Raise(this, args);
+        }
+
+        // limits the types that may be built when reading stored items
+        private sealed class ItemBinder : SerializationBinder
+        {
+            private static readonly Type[] allowedTypes = { typeof(string), typeof(decimal), typeof(Guid), typeof(DateTime),
+                typeof(DateTimeOffset), typeof(TimeSpan) };
+            // mscorlib, System and System.Core, the framework assemblies that hold System.Collections.Generic.
+            private static readonly Assembly[] frameworkAssemblies = { typeof(object).Assembly, typeof(Uri).Assembly, typeof(HashSet<>).Assembly };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                // The serializer writes mscorlib as "0". Each generic definition, generic argument and
+                // array element type of the name goes through FindAssembly and FindType.
+                string qualifiedName = typeName + ", " + (assemblyName == "0" ? typeof(object).Assembly.FullName : assemblyName);
+                Type bound = Type.GetType(qualifiedName, FindAssembly, FindType, false);
+                if (bound != null)
+                    return bound;
+                throw new SerializationException("Type not permitted in a stored item: " + typeName);
+            }
+
+            private static Assembly FindAssembly(AssemblyName name)
+            {
+                Assembly framework = frameworkAssemblies.FirstOrDefault(a => a.GetName().Name == name.Name);
+                if (framework != null)
+                    return framework;
+                if (name.Name == typeof(T).Assembly.GetName().Name)
+                    return typeof(T).Assembly;
+                if (name.Name.StartsWith("LorneLix", StringComparison.OrdinalIgnoreCase))
+                    return Assembly.Load(name);
+                return null;
+            }
+
+            private static Type FindType(Assembly assembly, string typeName, bool ignoreCase)
+            {
+                Type found = assembly == null ? null : assembly.GetType(typeName, false, ignoreCase);
+                if (found == null || !frameworkAssemblies.Contains(assembly))
+                    return found;
+                if (found.IsPrimitive || found.IsEnum || allowedTypes.Contains(found) || found.Namespace == "System.Collections.Generic")
+                    return found;
+                return null;
+            }
         }
     }
 
