@@ -129,10 +129,18 @@ namespace LorneLix.Tests.Data
             serializer.WriteObject(stream, new Tagged());
             stream.Position = 0;
             Assert.IsType<Tagged>(serializer.ReadObject(stream));
+
+            // A generic argument that reading would not find back by its name is refused when written.
+            Assert.Throws<NotSupportedException>(() => serializer.WriteObject(new MemoryStream(), new Boxed<Uri>()));
         }
 
         [DataContract(Name = "Tag")]
         public sealed class Tagged
+        {
+        }
+
+        [DataContract(Name = "Box")]
+        public sealed class Boxed<TValue>
         {
         }
 

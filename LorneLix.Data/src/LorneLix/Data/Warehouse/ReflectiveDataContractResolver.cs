@@ -96,6 +96,13 @@ namespace LorneLix.Data.Warehouse
                 throw new NotSupportedException("Only one generic argument is supported by the ReflectiveDataContractResolver");
             }
 
+            // Arguments are written by simple Name only, so one that reading would not find back as
+            // the same type is refused here rather than read back as a missing or wrong type.
+            if (types.Any(i => FindTypeInKnownAssemblies(i.Name) != i))
+            {
+                throw new NotSupportedException("A generic argument must be found by its name in the known assemblies or mscorlib by the ReflectiveDataContractResolver");
+            }
+
             if (types.Any())
             {
                 var encodedName = types.Select(i => i.Name);
