@@ -98,14 +98,14 @@ namespace LorneLix.Tests.Data
             var folder = Path.Combine(Path.GetTempPath(), "warehouse-" + Guid.NewGuid().ToString("N"));
             try
             {
-                var warehouse = new Warehouse<Holder>(folder);
-                var kept = new Holder { Id = Guid.NewGuid(), Name = "Kept", Extra = new Dictionary<string, decimal> { ["limit"] = 2.5m } };
+                var warehouse = new Warehouse<Profile>(folder);
+                var kept = new Profile { Id = Guid.NewGuid(), Name = "Kept", Extra = new Dictionary<string, decimal> { ["limit"] = 2.5m } };
                 Assert.True(warehouse.Save(kept));
                 Assert.True(warehouse.LoadById(kept.Id, out var loaded));
                 Assert.Equal(2.5m, ((Dictionary<string, decimal>)loaded.Extra)["limit"]);
 
                 // An item that holds a type from outside the allowed set is not built, and its file is moved aside.
-                var foreign = new Holder { Id = Guid.NewGuid(), Name = "Foreign", Extra = new System.Xml.XmlException("stored") };
+                var foreign = new Profile { Id = Guid.NewGuid(), Name = "Foreign", Extra = new System.Xml.XmlException("stored") };
                 Assert.True(warehouse.Save(foreign));
                 Assert.False(warehouse.LoadById(foreign.Id, out _));
                 Assert.True(File.Exists(Path.Combine(folder, "FailedToLoad", foreign.Id + "__Foreign.xml")));
@@ -155,16 +155,6 @@ namespace LorneLix.Tests.Data
 
             [DataMember]
             public decimal Limit { get; set; }
-        }
-
-        [DataContract]
-        public sealed class Holder : IWarehouseable
-        {
-            [DataMember]
-            public Guid Id { get; set; }
-
-            [DataMember]
-            public string Name { get; set; }
 
             [DataMember]
             public object Extra { get; set; }
